@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace SlingshotWPF.Code.Layout {
+    public class RCLayoutList : List<RCLayout> {
+        public RCLayoutList() {
+        }
+    }
+}

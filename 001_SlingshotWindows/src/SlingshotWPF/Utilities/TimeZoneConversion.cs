@@ -1,0 +1,22 @@
+using NodaTime.TimeZones;
+using System;
+
+namespace SlingshotWPF.Code.Utilities
+{
+    class TimeZoneConversion
+    {
+        public static string WindowsToIana(TimeZoneInfo tzi)
+        {
+            var defaultTzSource = TzdbDateTimeZoneSource.Default;
+
+            string result = defaultTzSource.MapTimeZoneId(tzi);
+
+            if (result != null)
+            {
+                result = defaultTzSource.CanonicalIdMap[result];
+            }
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Newtonsoft.Json;
+
+namespace SlingshotWPF.Code
+{
+    public interface ICommand
+    {
+        void process(ICommandCallback callback);
+    }
+}

@@ -1,0 +1,7 @@
+namespace SlingshotWPF.Code.Controller
+{
+    public interface IChatListener
+    {
+        void DidReceiveMessageFromUser(RCChatMessage message);
+    }
+}

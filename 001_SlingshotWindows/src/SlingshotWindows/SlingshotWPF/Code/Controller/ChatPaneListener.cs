@@ -1,0 +1,7 @@
+namespace SlingshotWPF.Code.Controller
+{
+    public interface IChatPaneListener
+    {
+        void DidReceivePaneToggle(string mode);
+    }
+}

@@ -1,0 +1,7 @@
+namespace SlingshotWPF.Code.Layout
+{
+    public enum RCChangeType
+    {
+        ChangeTypeAdd, ChangeTypeRemove, ChangeTypeReplace, ChangeTypeCurrentDocument
+    }
+}

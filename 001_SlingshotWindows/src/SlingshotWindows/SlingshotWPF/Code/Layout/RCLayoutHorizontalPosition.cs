@@ -1,0 +1,7 @@
+namespace SlingshotWPF.Code.Layout
+{
+    public enum RCLayoutHorizontalPosition
+    {
+        None, Left, Center, Right
+    }
+}

@@ -1,0 +1,7 @@
+namespace SlingshotWPF.Code.Layout
+{
+    public enum RCLayoutVerticalPosition
+    {
+        None, Top, Middle, Bottom
+    }
+}

@@ -1,0 +1,10 @@
+namespace SlingshotWPF.Code
+{
+    public enum RCBillingInfoStatus
+    {
+        RCBillingInfoStatusUnpaid,
+	    RCBillingInfoStatusPaid,
+	    RCBillingInfoStatusExpired,
+	    RCBillingInfoStatusNone
+    }
+}

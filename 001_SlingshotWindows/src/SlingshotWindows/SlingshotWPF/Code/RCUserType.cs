@@ -1,0 +1,9 @@
+namespace SlingshotWPF.Code
+{
+    public enum RCUserType
+    {
+        RCUserTypeDefault,
+        RCUserTypeNative,
+        RCUserTypePhone
+    }
+}

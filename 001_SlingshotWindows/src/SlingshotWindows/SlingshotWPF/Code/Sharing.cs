@@ -1,0 +1,1 @@
+public enum Sharing { kSharingNone, kSharingiOS, kSharingDesktop, kSharingApp };

@@ -1,0 +1,7 @@
+namespace SlingshotWPF.Code
+{
+    public enum StreamType
+    {
+        Video, Desktop, App, iOS
+    }
+}

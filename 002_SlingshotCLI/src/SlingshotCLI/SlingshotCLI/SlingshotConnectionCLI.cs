@@ -1,0 +1,550 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace SlingshotCLI
+{
+    public unsafe class SlingshotConnectionCLI
+    {
+        private ISlingshotNotificationCLI wpfCallback;
+
+        private unsafe SlingshotNative.SlingshotConnection* nativeSlingshotConnection;
+
+        public unsafe int ConnectionDestroy(uint connectionCookie ) 
+        {
+            return NativeMethods.ConnectionDestroy(nativeSlingshotConnection, connectionCookie);
+        }
+
+        public unsafe int ConnectionStart(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionStart(nativeSlingshotConnection, connectionCookie);
+        }
+
+        public unsafe int ConnectionStop(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionStop(nativeSlingshotConnection, connectionCookie);
+        }
+
+        public unsafe int ConnectionSetClientInfo(uint connectionCookie, string clientBuild, string clientVersion, string operatingSystem, string hardware)
+        {
+            IntPtr p4;
+            char* _N_synthesized_trans_addr_var_3;
+            if (hardware == null)
+            {
+                //N is NULL
+                _N_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                //N is not NULL
+                p4 =  Marshal.StringToBSTR(hardware)  ;
+                _N_synthesized_trans_addr_var_3 = (char*)p4.ToPointer();
+            }
+
+
+            IntPtr p3;
+            char* _M_synthesized_trans_addr_var_3;
+            if (operatingSystem == null)
+            {
+                //M is NULL
+                _M_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                //M is not NULL
+                p3 = Marshal.StringToBSTR(operatingSystem);
+                _M_synthesized_trans_addr_var_3 = (char*)p3.ToPointer();
+            }
+
+            IntPtr p2;
+            char* _L_synthesized_trans_addr_var_3;
+            if (clientVersion == null)
+            {
+                //L is NULL
+                _L_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                //L is not NULL
+                p2 = Marshal.StringToBSTR(clientVersion);
+                _L_synthesized_trans_addr_var_3 = (char*)p2.ToPointer();
+            }
+
+            IntPtr p1;
+            char* _K_synthesized_trans_addr_var_3;
+            if (clientBuild == null)
+            {
+                //K is NULL
+                _K_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                //K is not NULL
+                p1 = (Marshal.StringToBSTR(clientBuild));
+                _K_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+
+
+
+
+
+            return  NativeMethods.ConnectionSetClientInfo(this.nativeSlingshotConnection, connectionCookie,  _K_synthesized_trans_addr_var_3,  _L_synthesized_trans_addr_var_3,   _M_synthesized_trans_addr_var_3 ,   _N_synthesized_trans_addr_var_3   );
+        }
+
+
+        public unsafe int ConnectionSendChatMessage(uint connectionCookie, string message)
+        {
+
+
+            IntPtr p1;
+            char* _A_synthesized_trans_addr_var_3;
+            if (message == null)
+            {
+                //A is NULL
+                _A_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                //A is not NULL
+                p1 = Marshal.StringToBSTR(message);
+                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+
+
+            return NativeMethods.ConnectionSendChatMessage(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+
+        }
+
+
+        public unsafe int ConnectionDisconnectSharingDevice(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionDisconnectSharingDevice(nativeSlingshotConnection, connectionCookie);
+        }
+
+
+        public unsafe int ConnectionLocallyMuteUser(uint connectionCookie, string devicePK, uint mute)
+        {
+            IntPtr p1;
+            char* _A_synthesized_trans_addr_var_3;
+            if (devicePK == null)
+            {
+                //A is NULL
+                _A_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                //A is not NULL
+                p1 = Marshal.StringToBSTR(devicePK);
+                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+            return NativeMethods.ConnectionLocallyMuteUser(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, mute);
+        }
+
+
+        public unsafe int ConnectionHold(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionHold(nativeSlingshotConnection, connectionCookie);
+        }
+
+
+        public unsafe int ConnectionUnhold(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionUnhold(nativeSlingshotConnection, connectionCookie);
+        }
+
+
+        public unsafe int ConnectionMute(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionMute(nativeSlingshotConnection, connectionCookie);
+        }
+
+
+        public unsafe int ConnectionUnmute(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionUnmute(nativeSlingshotConnection, connectionCookie);
+        }
+
+        public unsafe int ConnectionSetHidesMouseCursorWhileMirroring(uint connectionCookie, uint hide)
+        {
+
+            return NativeMethods.ConnectionSetHidesMouseCursorWhileMirroring(nativeSlingshotConnection, connectionCookie, hide);
+        }
+
+        public unsafe int ConnectionSetHidesSlingshotWhileMirroring(uint connectionCookie, uint hide)
+        {
+            return NativeMethods.ConnectionSetHidesSlingshotWhileMirroring(nativeSlingshotConnection, connectionCookie, hide);
+        }
+
+        public unsafe int ConnectionSetDisconnectMirroringWhenApplicationBecomesUnavailable(uint connectionCookie, uint shouldDisconnect)
+        {
+            return NativeMethods.ConnectionSetDisconnectMirroringWhenApplicationBecomesUnavailable(nativeSlingshotConnection, connectionCookie, shouldDisconnect);
+        }
+
+
+        public unsafe int ConnectionRespondToPermissionToShare(uint connectionCookie, string devicePK, uint allowed)
+        {
+
+
+            IntPtr p1;
+            char* _A_synthesized_trans_addr_var_3;
+            if (devicePK == null)
+            {
+                //A is NULL
+                _A_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                //A is not NULL
+                p1 = Marshal.StringToBSTR(devicePK);
+                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+            return NativeMethods.ConnectionRespondToPermissionToShare(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, allowed);
+        }
+
+        public unsafe int ConnectionSetShowsMirroredDevice(uint connectionCookie, uint enabled)
+        {
+            return NativeMethods.ConnectionSetShowsMirroredDevice(nativeSlingshotConnection, connectionCookie, enabled);
+        }
+
+        public unsafe int ConnectionSetShareDeviceName(uint connectionCookie, string deviceName)
+        {
+            IntPtr p1;
+            char* _A_synthesized_trans_addr_var_3;
+            if (deviceName == null)
+            {
+                _A_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                p1 = Marshal.StringToBSTR(deviceName);
+                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+
+            return NativeMethods.ConnectionSetShareDeviceName(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+        }
+
+        public unsafe int ConnectionShareDeviceStart(uint connectionCookie, string mdnsRecords)
+        {
+            IntPtr p1;
+            char* _A_synthesized_trans_addr_var_3;
+            if (mdnsRecords == null)
+            {
+                //A is NULL
+                _A_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                //A is not NULL
+                p1 = Marshal.StringToBSTR(mdnsRecords);
+                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+            return NativeMethods.ConnectionShareDeviceStart(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+        }
+
+
+        public unsafe int ConnectionShareDeviceStop(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionShareDeviceStop(nativeSlingshotConnection, connectionCookie);
+        }
+
+        public unsafe int ConnectionShareDesktopStart(uint connectionCookie, uint desktopIndex, string host, ushort port, string password)
+        {
+
+            IntPtr p2;
+            char* _G_synthesized_trans_addr_var_3;
+            if (password == null)
+            {
+                _G_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                p2 = Marshal.StringToBSTR(password);
+                _G_synthesized_trans_addr_var_3 = (char*)p2.ToPointer();
+            }
+
+
+            IntPtr p1;
+            char* _F_synthesized_trans_addr_var_3;
+            if (host == null)
+            {
+                _F_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                p1 = Marshal.StringToBSTR(host);
+                _F_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+            return NativeMethods.ConnectionShareDesktopStart(nativeSlingshotConnection, connectionCookie, desktopIndex, _F_synthesized_trans_addr_var_3, port, _G_synthesized_trans_addr_var_3);
+        }
+
+        public unsafe int ConnectionShareDesktopStop(uint connectionCookie, uint desktopIndex)
+        {
+            return NativeMethods.ConnectionShareDesktopStop(nativeSlingshotConnection, connectionCookie, desktopIndex);
+        }
+
+        public unsafe int ConnectionShareAppStart(uint connectionCookie, string host, ushort port, string password, Int64 appHWND)
+        {
+            IntPtr p2;
+            char* _H_synthesized_trans_addr_var_3;
+            if (password == null)
+            {
+                _H_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                p2 = Marshal.StringToBSTR(password);
+                _H_synthesized_trans_addr_var_3 = (char*)p2.ToPointer();
+            }
+
+
+            IntPtr p1;
+            char* _G_synthesized_trans_addr_var_3;
+            if (host == null)
+            {
+                _G_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                p1 = Marshal.StringToBSTR(host);
+                _G_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+            return NativeMethods.ConnectionShareAppStart(nativeSlingshotConnection, connectionCookie, _G_synthesized_trans_addr_var_3, port, _H_synthesized_trans_addr_var_3, appHWND);
+        }
+
+        public unsafe int ConnectionShareAppStop(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionShareAppStop(nativeSlingshotConnection, connectionCookie);
+        }
+
+
+
+
+        public unsafe int ConnectionAudioSendStart(uint connectionCookie, string host, ushort port, string password)
+        {
+
+            IntPtr p2;
+            char* _E_synthesized_trans_addr_var_3;
+            if (password == null)
+            {
+                _E_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                p2 = Marshal.StringToBSTR(password);
+                _E_synthesized_trans_addr_var_3 = (char*)p2.ToPointer();
+            }
+
+
+            IntPtr p1;
+            char* _D_synthesized_trans_addr_var_3;
+            if (host == null)
+            {
+                _D_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                p1 = Marshal.StringToBSTR(host);
+                _D_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+            return NativeMethods.ConnectionAudioSendStart(nativeSlingshotConnection, connectionCookie, _D_synthesized_trans_addr_var_3, port, _E_synthesized_trans_addr_var_3);
+        }
+
+        public unsafe int ConnectionAudioSendStop(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionAudioSendStop(nativeSlingshotConnection, connectionCookie);
+        }
+
+        public unsafe int ConnectionAudioStartRecording(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionAudioStartRecording(nativeSlingshotConnection , connectionCookie);
+        }
+
+        public unsafe int ConnectionAudioReceiveStart(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionAudioReceiveStart(nativeSlingshotConnection, connectionCookie);
+        }
+
+        public unsafe int ConnectionAudioReceiveStop(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionAudioReceiveStop(nativeSlingshotConnection, connectionCookie);
+        }
+
+        public unsafe int ConnectionSetDefaultDownloadsPath(uint connectionCookie, string path)
+        {
+
+            IntPtr p1;
+            char* _A_synthesized_trans_addr_var_3;
+            if (path == null)
+            {
+                _A_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                p1 = Marshal.StringToBSTR(path);
+                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+            return NativeMethods.ConnectionSetDefaultDownloadsPath(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+        }
+
+        public unsafe int ConnectionCancelFileDownload(uint connectionCookie, uint fileID)
+        {
+            return NativeMethods.ConnectionCancelFileDownload(nativeSlingshotConnection, connectionCookie, fileID);
+        }
+
+
+        public unsafe int ConnectionCancelFileUpload(uint connectionCookie, uint fileID)
+        {
+            return NativeMethods.ConnectionCancelFileUpload(nativeSlingshotConnection, connectionCookie, fileID);
+        }
+
+
+
+        public unsafe int ConnectionDownloadFile(uint connectionCookie, uint fileID, string downloadPath)
+        {
+            IntPtr p1;
+            char* _B_synthesized_trans_addr_var_3;
+            if (downloadPath == null)
+            {
+                //B is NULL
+                _B_synthesized_trans_addr_var_3 = null;
+
+            }
+            else
+            {
+                //B is not NULL
+                p1 = Marshal.StringToBSTR(downloadPath);
+                _B_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+
+            return NativeMethods.ConnectionDownloadFile(nativeSlingshotConnection, connectionCookie, fileID, _B_synthesized_trans_addr_var_3 );
+        }
+
+        public unsafe int ConnectionUploadFile(uint connectionCookie, string fileName, string filePath)
+        {
+            IntPtr p2;
+            char* _G_synthesized_trans_addr_var_3;
+            if (filePath == null)
+            {
+                _G_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                p2 = Marshal.StringToBSTR(filePath);
+                _G_synthesized_trans_addr_var_3 = (char*)p2.ToPointer();
+            }
+            IntPtr p1;
+            char* _F_synthesized_trans_addr_var_3;
+            if (fileName == null)
+            {
+                _F_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                p1 = Marshal.StringToBSTR(fileName);
+                _F_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+            return NativeMethods.ConnectionUploadFile(nativeSlingshotConnection, connectionCookie, _F_synthesized_trans_addr_var_3, _G_synthesized_trans_addr_var_3);
+        }
+        
+        public unsafe int ConnectionDeleteFile(uint connectionCookie, uint fileID)
+        {
+            return NativeMethods.ConnectionDeleteFile(nativeSlingshotConnection, connectionCookie, fileID);
+        }
+
+
+        public unsafe int ConnectionDocumentContentChangeAppend(uint connectionCookie, string contentChange, uint atLocation, uint withLength)
+        {
+            IntPtr p1;
+            char* _A_synthesized_trans_addr_var_3;
+            if (contentChange == null)
+            {
+                //A is NULL
+                _A_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                //A is not NULL
+                p1 = Marshal.StringToBSTR(contentChange);
+                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+            return NativeMethods.ConnectionDocumentContentChangeAppend(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, atLocation, withLength);
+        }
+
+        public unsafe int ConnectionDocumentContentChangeReplace(uint connectionCookie, string contentChange, uint atLocation, uint withLength)
+        {
+
+            IntPtr p1;
+            char* _A_synthesized_trans_addr_var_3;
+            if (contentChange == null)
+            {
+                //A is NULL
+                _A_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                //A is not NULL
+                p1 = Marshal.StringToBSTR(contentChange);
+                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+            }
+            return NativeMethods.ConnectionDocumentContentChangeReplace(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, atLocation, withLength);
+        }
+
+        public unsafe int ConnectionDocumentContentChangeDelete(uint connectionCookie, uint atLocation, uint withLength)
+        {
+            return NativeMethods.ConnectionDocumentContentChangeDelete(nativeSlingshotConnection, connectionCookie, atLocation, withLength);
+        }
+
+        public unsafe int ConnectionDocumentRequestLocalDocument(uint connectionCookie)
+        {
+            return NativeMethods.ConnectionDocumentRequestLocalDocument(nativeSlingshotConnection, connectionCookie);
+        }
+
+
+        public unsafe int ConnectionDocumentFormatChange(uint connectionCookie, int isBold, int isItalic, int isUnderline, uint atLocation, uint withLength)
+        {
+            return NativeMethods.ConnectionDocumentFormatChange(nativeSlingshotConnection, connectionCookie, isBold, isItalic, isUnderline, atLocation, withLength);
+        }
+
+        public unsafe int ConnectionDocumentFormatChangeToggleBold(uint connectionCookie, int isBold, uint atLocation, uint withLength)
+        {
+            return NativeMethods.ConnectionDocumentFormatChangeToggleBold(nativeSlingshotConnection, connectionCookie, isBold, atLocation, withLength);
+        }
+
+
+        public unsafe int ConnectionDocumentFormatChangeToggleItalic(uint connectionCookie, int isItalic, uint atLocation, uint withLength)
+        {
+            return NativeMethods.ConnectionDocumentFormatChangeToggleItalic(nativeSlingshotConnection, connectionCookie, isItalic, atLocation, withLength);
+        }
+
+        public unsafe int ConnectionDocumentFormatChangeToggleUnderline(uint connectionCookie, int isUnderline, uint atLocation, uint withLength)
+        {
+            return NativeMethods.ConnectionDocumentFormatChangeToggleUnderline(nativeSlingshotConnection, connectionCookie, isUnderline, atLocation, withLength);
+        }
+
+        public unsafe int ConnectionDocumentSetDefaultFormat(uint connectionCookie, int isBold, int isItalic, int isUnderline)
+        {
+
+            return NativeMethods.ConnectionDocumentSetDefaultFormat(nativeSlingshotConnection, connectionCookie, isBold, isItalic, isUnderline);
+        }
+
+        public unsafe int ConnectionSetStreamDisabled(uint connectionCookie, uint muteSelf, uint muteAllAudio, uint hideSharedWebcams, uint hideSharedScreens)
+        {
+            return NativeMethods.ConnectionSetStreamDisabled(nativeSlingshotConnection, connectionCookie, muteSelf, muteAllAudio, hideSharedWebcams, hideSharedScreens);
+        }
+
+        public unsafe IntPtr GetBackBuffer(uint streamID)
+        {
+            IntPtr nativeptr = new IntPtr(NativeMethods.GetBackBuffer(this.nativeSlingshotConnection, streamID));
+            return nativeptr;
+        }
+
+        public unsafe int GetBackBufferDirty(uint streamID)
+        {
+            return NativeMethods.GetBackBufferDirty(this.nativeSlingshotConnection, streamID);
+        }
+
+        public unsafe void SetBackBufferPoint(uint streamID, int x, int y)
+        {
+            NativeMethods.SetBackBufferPoint(this.nativeSlingshotConnection, streamID, x, y);
+        }
+    }
+}
