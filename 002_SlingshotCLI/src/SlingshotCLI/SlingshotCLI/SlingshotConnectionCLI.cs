@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace SlingshotCLI
@@ -8,6 +9,182 @@ namespace SlingshotCLI
         private ISlingshotNotificationCLI wpfCallback;
 
         private unsafe SlingshotNative.SlingshotConnection* nativeSlingshotConnection;
+
+        // The native engine keeps only function pointers: the delegates behind them live as long as this connection.
+        private readonly List<Delegate> nativeCallbacks = new List<Delegate>();
+
+        public unsafe SlingshotConnectionCLI(ISlingshotNotificationCLI callback)
+        {
+            this.wpfCallback = callback;
+            this.nativeSlingshotConnection = NativeMethods.ConnectionNew();
+            RegisterCallback(Notification.DidConnect, new CookieCallback(wpfCallback.ConnectionDidConnect));
+            RegisterCallback(Notification.DidDisconnect, new CookieCallback(wpfCallback.ConnectionDidDisconnect));
+            RegisterCallback(Notification.DidStart, new CookieCallback(wpfCallback.ConnectionDidStart));
+            RegisterCallback(Notification.DidStop, new CookieCallback(wpfCallback.ConnectionDidStop));
+            RegisterCallback(Notification.DidUpdateAudioDevices, new CookieCallback(wpfCallback.ConnectionDidUpdateAudioDevices));
+            RegisterCallback(Notification.DidUpdateSelectedAudioDevice, new CookieIntStringCallback(wpfCallback.ConnectionDidUpdateSelectedAudioDevice));
+            RegisterCallback(Notification.DidReceiveChatMessage, new ChatMessageCallback(wpfCallback.ConnectionDidReceiveChatMessage));
+            RegisterCallback(Notification.DidReceiveTimeDiff, new TimeDiffCallback(wpfCallback.ConnectionDidReceiveTimeDiff));
+            RegisterCallback(Notification.DidReceiveErrorWithInfoCallback, new ErrorCallback(wpfCallback.ConnectionDidReceiveErrorWithInfoCallback));
+            RegisterCallback(Notification.DidReceiveVideoStateChange, new CookieUIntUIntCallback(wpfCallback.ConnectionDidReceiveVideoStateChange));
+            RegisterCallback(Notification.DidReceiveVideoWindow, new VideoWindowCallback(wpfCallback.ConnectionDidReceiveVideoWindow));
+            RegisterCallback(Notification.DidStopVideoWindow, new CookieIntCallback(wpfCallback.ConnectionDidStopVideoWindow));
+            RegisterCallback(Notification.DidUpdateVideoWindow, new VideoWindowCallback(wpfCallback.ConnectionDidUpdateVideoWindow));
+            RegisterCallback(Notification.DidReceiveRequestToShareScreen, new CookieStringStringCallback(wpfCallback.ConnectionDidReceiveRequestToShareScreen));
+            RegisterCallback(Notification.DidChangeCameraState, new CameraStateCallback(wpfCallback.ConnectionDidChangeCameraState));
+            RegisterCallback(Notification.DidLoseSpecificAppWhileMirroring, new CookieCallback(wpfCallback.ConnectionDidLoseSpecificAppWhileMirroring));
+            RegisterCallback(Notification.DidReceiveVoiceRating, new VoiceRatingCallback(wpfCallback.ConnectionDidReceiveVoiceRating));
+            RegisterCallback(Notification.DidReceiveVideoControl, new CookieStringCallback(wpfCallback.ConnectionDidReceiveVideoControl));
+            RegisterCallback(Notification.DidReceiveUpdatedClientList, new CookieStringCallback(wpfCallback.ConnectionDidReceiveUpdatedClientList));
+            RegisterCallback(Notification.DidReceiveUserConnect, new CookieStringStringCallback(wpfCallback.ConnectionDidReceiveUserConnect));
+            RegisterCallback(Notification.DidReceiveUserDisconnect, new CookieStringStringCallback(wpfCallback.ConnectionDidReceiveUserDisconnect));
+            RegisterCallback(Notification.DidReceiveFileInfo, new FileInfoCallback(wpfCallback.ConnectionDidReceiveFileInfo));
+            RegisterCallback(Notification.DidReceiveFileProgress, new CookieUIntUIntCallback(wpfCallback.ConnectionDidReceiveFileProgress));
+            RegisterCallback(Notification.DidReceiveFileDownloadComplete, new CookieUIntStringCallback(wpfCallback.ConnectionDidReceiveFileDownloadComplete));
+            RegisterCallback(Notification.DidReceiveFileDownloadFailed, new CookieUIntCallback(wpfCallback.ConnectionDidReceiveFileDownloadFailed));
+            RegisterCallback(Notification.DidReceiveFileUploadComplete, new CookieUIntCallback(wpfCallback.ConnectionDidReceiveFileUploadComplete));
+            RegisterCallback(Notification.DidReceiveFileUploadFailed, new CookieUIntCallback(wpfCallback.ConnectionDidReceiveFileUploadFailed));
+            RegisterCallback(Notification.DidReceiveFileDeletionNotice, new CookieUIntCallback(wpfCallback.ConnectionDidReceiveFileDeletionNotice));
+            RegisterCallback(Notification.DidReceiveDocumentRevision, new CookieStringCallback(wpfCallback.ConnectionDidReceiveDocumentRevision));
+            RegisterCallback(Notification.DidReceiveDocumentContentChangeAppend, new DocumentChangeCallback(wpfCallback.ConnectionDidReceiveDocumentContentChangeAppend));
+            RegisterCallback(Notification.DidReceiveDocumentContentChangeDelete, new CookieUIntUIntCallback(wpfCallback.ConnectionDidReceiveDocumentContentChangeDelete));
+            RegisterCallback(Notification.DidReceiveDocumentContentChangeReplace, new DocumentChangeCallback(wpfCallback.ConnectionDidReceiveDocumentContentChangeReplace));
+            RegisterCallback(Notification.DidReceiveDocumentCurrentDocument, new DocumentChangeCallback(wpfCallback.ConnectionDidReceiveDocumentCurrentDocument));
+            RegisterCallback(Notification.DidReceiveDocumentFormatChangeToggleBold, new DocumentToggleCallback(wpfCallback.ConnectionDidReceiveDocumentFormatChangeToggleBold));
+            RegisterCallback(Notification.DidReceiveDocumentFormatChangeToggleItalic, new DocumentToggleCallback(wpfCallback.ConnectionDidReceiveDocumentFormatChangeToggleItalic));
+            RegisterCallback(Notification.DidReceiveDocumentFormatChangeToggleUnderline, new DocumentToggleCallback(wpfCallback.ConnectionDidReceiveDocumentFormatChangeToggleUnderline));
+        }
+
+        private unsafe void RegisterCallback(Notification notification, Delegate callback)
+        {
+            nativeCallbacks.Add(callback);
+            NativeMethods.ConnectionRegisterCallback(nativeSlingshotConnection, (int)notification, Marshal.GetFunctionPointerForDelegate(callback));
+        }
+
+        private static unsafe string[] StringsFromNative(char** strings, uint count)
+        {
+            string[] result = new string[count];
+            for (int i = 0; i < count; i++)
+            {
+                result[i] = new string(strings[i]);
+            }
+            return result;
+        }
+
+        private static unsafe uint[] NumbersFromNative(uint* numbers, uint count)
+        {
+            uint[] result = new uint[count];
+            for (int i = 0; i < count; i++)
+            {
+                result[i] = numbers[i];
+            }
+            return result;
+        }
+
+        public unsafe int ConnectionCreate(out uint connectionCookie, string host, ushort port, string sessionID, string userID, string loginCookie, string displayName, string deviceName, string deviceID, string devicePK, string password)
+        {
+            IntPtr pJ;
+            char* _J_synthesized_trans_addr_var_3;
+            if (password == null)
+            {
+                _J_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                pJ = Marshal.StringToBSTR(password);
+                _J_synthesized_trans_addr_var_3 = (char*)pJ.ToPointer();
+            }
+            IntPtr pI;
+            char* _I_synthesized_trans_addr_var_3;
+            if (devicePK == null)
+            {
+                _I_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                pI = Marshal.StringToBSTR(devicePK);
+                _I_synthesized_trans_addr_var_3 = (char*)pI.ToPointer();
+            }
+            IntPtr pH;
+            char* _H_synthesized_trans_addr_var_3;
+            if (deviceID == null)
+            {
+                _H_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                pH = Marshal.StringToBSTR(deviceID);
+                _H_synthesized_trans_addr_var_3 = (char*)pH.ToPointer();
+            }
+            IntPtr pG;
+            char* _G_synthesized_trans_addr_var_3;
+            if (deviceName == null)
+            {
+                _G_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                pG = Marshal.StringToBSTR(deviceName);
+                _G_synthesized_trans_addr_var_3 = (char*)pG.ToPointer();
+            }
+            IntPtr pF;
+            char* _F_synthesized_trans_addr_var_3;
+            if (displayName == null)
+            {
+                _F_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                pF = Marshal.StringToBSTR(displayName);
+                _F_synthesized_trans_addr_var_3 = (char*)pF.ToPointer();
+            }
+            IntPtr pE;
+            char* _E_synthesized_trans_addr_var_3;
+            if (loginCookie == null)
+            {
+                _E_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                pE = Marshal.StringToBSTR(loginCookie);
+                _E_synthesized_trans_addr_var_3 = (char*)pE.ToPointer();
+            }
+            IntPtr pD;
+            char* _D_synthesized_trans_addr_var_3;
+            if (userID == null)
+            {
+                _D_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                pD = Marshal.StringToBSTR(userID);
+                _D_synthesized_trans_addr_var_3 = (char*)pD.ToPointer();
+            }
+            IntPtr pC;
+            char* _C_synthesized_trans_addr_var_3;
+            if (sessionID == null)
+            {
+                _C_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                pC = Marshal.StringToBSTR(sessionID);
+                _C_synthesized_trans_addr_var_3 = (char*)pC.ToPointer();
+            }
+            IntPtr pA;
+            char* _A_synthesized_trans_addr_var_3;
+            if (host == null)
+            {
+                _A_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                pA = Marshal.StringToBSTR(host);
+                _A_synthesized_trans_addr_var_3 = (char*)pA.ToPointer();
+            }
+
+            return NativeMethods.ConnectionCreate(nativeSlingshotConnection, out connectionCookie, _A_synthesized_trans_addr_var_3, port, _C_synthesized_trans_addr_var_3, _D_synthesized_trans_addr_var_3, _E_synthesized_trans_addr_var_3, _F_synthesized_trans_addr_var_3, _G_synthesized_trans_addr_var_3, _H_synthesized_trans_addr_var_3, _I_synthesized_trans_addr_var_3, _J_synthesized_trans_addr_var_3);
+        }
 
         public unsafe int ConnectionDestroy(uint connectionCookie ) 
         {
@@ -545,6 +722,112 @@ namespace SlingshotCLI
         public unsafe void SetBackBufferPoint(uint streamID, int x, int y)
         {
             NativeMethods.SetBackBufferPoint(this.nativeSlingshotConnection, streamID, x, y);
+        }
+    
+
+        public unsafe int ConnectionSetAudioInputDevice(uint connectionCookie, string deviceID, out uint status)
+        {
+            IntPtr pA;
+            char* _A_synthesized_trans_addr_var_3;
+            if (deviceID == null)
+            {
+                _A_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                pA = Marshal.StringToBSTR(deviceID);
+                _A_synthesized_trans_addr_var_3 = (char*)pA.ToPointer();
+            }
+            return NativeMethods.ConnectionSetAudioInputDevice(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, out status);
+        }
+
+        public unsafe int ConnectionSetAudioOutputDevice(uint connectionCookie, string deviceID, out uint status)
+        {
+            IntPtr pA;
+            char* _A_synthesized_trans_addr_var_3;
+            if (deviceID == null)
+            {
+                _A_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                pA = Marshal.StringToBSTR(deviceID);
+                _A_synthesized_trans_addr_var_3 = (char*)pA.ToPointer();
+            }
+            return NativeMethods.ConnectionSetAudioOutputDevice(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, out status);
+        }
+
+        public unsafe int ConnectionSetVideoDevice(uint connectionCookie, string deviceLink, out uint status)
+        {
+            IntPtr pA;
+            char* _A_synthesized_trans_addr_var_3;
+            if (deviceLink == null)
+            {
+                _A_synthesized_trans_addr_var_3 = null;
+            }
+            else
+            {
+                pA = Marshal.StringToBSTR(deviceLink);
+                _A_synthesized_trans_addr_var_3 = (char*)pA.ToPointer();
+            }
+            return NativeMethods.ConnectionSetVideoDevice(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, out status);
+        }
+
+        public unsafe int ConnectionVideoIsStarted(uint connectionCookie, out int videoState)
+        {
+            return NativeMethods.ConnectionVideoIsStarted(nativeSlingshotConnection, connectionCookie, out videoState);
+        }
+
+        public unsafe int ConnectionVideoStart(uint connectionCookie, out uint status)
+        {
+            return NativeMethods.ConnectionVideoStart(nativeSlingshotConnection, connectionCookie, out status);
+        }
+
+        public unsafe int ConnectionVideoStop(uint connectionCookie, out uint status)
+        {
+            return NativeMethods.ConnectionVideoStop(nativeSlingshotConnection, connectionCookie, out status);
+        }
+
+        public unsafe int ConnectionEnumerateAudioDevices(uint connectionCookie, out uint count, out string[] names, out string[] ids, out uint[] isInput, out uint[] isSelected)
+        {
+            char** nativeNames;
+            char** nativeIDs;
+            uint* nativeIsInput;
+            uint* nativeIsSelected;
+            int result = NativeMethods.ConnectionEnumerateAudioDevices(nativeSlingshotConnection, connectionCookie, out count, out nativeNames, out nativeIDs, out nativeIsInput, out nativeIsSelected);
+            names = StringsFromNative(nativeNames, count);
+            ids = StringsFromNative(nativeIDs, count);
+            isInput = NumbersFromNative(nativeIsInput, count);
+            isSelected = NumbersFromNative(nativeIsSelected, count);
+            return result;
+        }
+
+        public unsafe int ConnectionEnumerateVideoDevices(uint connectionCookie, out uint count, out string[] names, out string[] links, out uint[] isDefault)
+        {
+            char** nativeNames;
+            char** nativeLinks;
+            uint* nativeIsDefault;
+            int result = NativeMethods.ConnectionEnumerateVideoDevices(nativeSlingshotConnection, connectionCookie, out count, out nativeNames, out nativeLinks, out nativeIsDefault);
+            names = StringsFromNative(nativeNames, count);
+            links = StringsFromNative(nativeLinks, count);
+            isDefault = NumbersFromNative(nativeIsDefault, count);
+            return result;
+        }
+
+        public unsafe int ConnectionShareDesktopEnumerateDesktops(uint connectionCookie, out uint desktopsCount, ref string json)
+        {
+            char* nativeJson;
+            int result = NativeMethods.ConnectionShareDesktopEnumerateDesktops(nativeSlingshotConnection, connectionCookie, out desktopsCount, out nativeJson);
+            json = nativeJson == null ? null : new string(nativeJson);
+            return result;
+        }
+
+        public unsafe int ConnectionGetVisibleAppWindows(uint connectionCookie, ref string json)
+        {
+            char* nativeJson;
+            int result = NativeMethods.ConnectionGetVisibleAppWindows(nativeSlingshotConnection, connectionCookie, out nativeJson);
+            json = nativeJson == null ? null : new string(nativeJson);
+            return result;
         }
     }
 }
