@@ -1,6 +1,4 @@
 using System;
-using Slingshot;
-using SlingshotWPF.Properties;
 
 namespace SlingshotWPF.Code {
     class CookieHolder {

@@ -36,6 +36,11 @@ namespace SlingshotWPF.Code.Controller
             return instance;
         }
 
+        public static CommandQueueController Instance
+        {
+            get { return get(); }
+        }
+
         public static void destroy()
         {
             if (instance != null)

@@ -12,8 +12,6 @@ using Newtonsoft.Json.Linq;// for parsing json
 using System.Web; // for HttpUtility for decoding session JSON
 using System.Windows.Threading;
 using System.Media;
-using SquirrelsControls;
-using SlingshotWPF.Controls;
 
 namespace SlingshotWPF
 {

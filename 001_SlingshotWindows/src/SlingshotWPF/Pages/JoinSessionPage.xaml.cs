@@ -8,6 +8,7 @@ using System.Windows.Threading;
 using SlingshotWPF.Code;
 using SlingshotWPF.Code.Bean;
 using SlingshotWPF.Code.Controller;
+using ICommand = SlingshotWPF.Code.ICommand;
 
 namespace SlingshotWPF
 {

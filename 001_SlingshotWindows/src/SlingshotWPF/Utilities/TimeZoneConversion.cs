@@ -9,7 +9,7 @@ namespace SlingshotWPF.Code.Utilities
         {
             var defaultTzSource = TzdbDateTimeZoneSource.Default;
 
-            string result = defaultTzSource.MapTimeZoneId(tzi);
+            string result = defaultTzSource.WindowsMapping.PrimaryMapping.TryGetValue(tzi.Id, out var ianaId) ? ianaId : null;
 
             if (result != null)
             {

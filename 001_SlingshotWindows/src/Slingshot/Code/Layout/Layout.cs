@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
-using SlingshotWPF.Code.Collaboration;
-using SlingshotWPF.Panes.Collaboration;
 
 namespace SlingshotWPF.Code.Layout
 {

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Shapes;
-using SlingshotCLI.Windows;
 using SlingshotWPF.Code;
 using SlingshotWPF.Code.Controller;
 using SlingshotWPF.Code.Bean;

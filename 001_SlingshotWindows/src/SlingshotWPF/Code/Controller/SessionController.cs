@@ -13,7 +13,6 @@ using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json.Linq;
 using SlingshotCLI;
 using SlingshotWPF.Code.Bean;
-using SlingshotWPF.Properties;
 
 namespace SlingshotWPF.Code.Controller
 {

@@ -17,7 +17,6 @@ using System.Windows.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SlingshotWPF.Code;
-using SlingshotWPF.Code.API;
 using SlingshotWPF.Code.Bean;
 using SlingshotWPF.Code.Controller;
 using ICommand = SlingshotWPF.Code.ICommand;

@@ -6,6 +6,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using SlingshotWPF.Code;
 using SlingshotWPF.Code.Controller;
+using ICommand = SlingshotWPF.Code.ICommand;
 
 namespace SlingshotWPF
 {
