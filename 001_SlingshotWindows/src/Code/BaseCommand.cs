@@ -45,7 +45,7 @@ namespace SlingshotWPF.Code
 
             dynamic data = JsonConvert.DeserializeObject<object>(responseString);
 
-            if (data != null && data.HasValues)
+            if (data != null && ((JToken)data).HasValues)
             {
                 bool hasResults = false;
                 String retval = null;
@@ -63,7 +63,7 @@ namespace SlingshotWPF.Code
 
                 if (hasResults)
                 {
-                    if (data["message"] != null && data["message"].HasValues && data["message"]["mailto"] != null)
+                    if (data["message"] != null && ((JToken)data["message"]).HasValues && data["message"]["mailto"] != null)
                     {
                         retval = (String)data["message"]["mailto"];
                     }

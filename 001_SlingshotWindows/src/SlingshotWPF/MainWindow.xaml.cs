@@ -35,7 +35,6 @@ namespace SlingshotWPF
             InitializeComponent();
             RefreshUserUI();
             RefreshSlingshotMenu();
-            SetupJoinPage(true);
             ShowStartPage();
         }
 
@@ -60,15 +59,15 @@ namespace SlingshotWPF
         }
 
         /// <summary>
-        /// Prepares the join page; with refreshSessions, a logged-in user's recent and upcoming sessions are fetched anew.
+        /// Has the join page fetch a logged-in user's recent and upcoming sessions, anew with refreshSessions.
         /// </summary>
         public void SetupJoinPage(bool refreshSessions)
         {
             if (refreshSessions)
             {
                 SessionInfo.RecentAndUpcomingSessions = null;
-                JoinPage.CheckRecentAndUpcomingSessions();
             }
+            JoinPage.CheckRecentAndUpcomingSessions();
         }
 
         public void EnableJoinSessionPage()
@@ -88,6 +87,7 @@ namespace SlingshotWPF
         public void RefreshUserUI()
         {
             UserText.Text = CookieHolder.IsLoggedIn() ? "Logged in as " + CookieHolder.Email : "Not logged in";
+            SetupJoinPage(false);
         }
 
         public void RefreshSlingshotMenu()

@@ -82,6 +82,8 @@ namespace SlingshotWPF.Code
 
                 if (!String.IsNullOrEmpty(client_software_update_request))
                 {
+                    String updateUrl = (String)deserializedResponse["client_software"]["url"];
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)(() => ((MainWindow)System.Windows.Application.Current.MainWindow).UpdateUrl = updateUrl));
                     callback.CommandDidFailWithError(this, "UPDATE_" + client_software_update_request.ToUpper(), null, null);
                 }												
 				else 

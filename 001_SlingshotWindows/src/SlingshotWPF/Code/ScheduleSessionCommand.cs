@@ -56,7 +56,7 @@ namespace SlingshotWPF.Code
 
             var obj = JsonConvert.DeserializeObject<dynamic>(responseText);
 
-            if (obj != null && obj.HasValues)
+            if (obj != null && ((Newtonsoft.Json.Linq.JToken)obj).HasValues)
             {
                 // Success!
                 try

@@ -26,7 +26,7 @@ namespace SlingshotWPF.Code {
             if (data != null) {
 
                 dynamic obj = JsonConvert.DeserializeObject<object>(data);
-                if ((obj != null) && obj.HasValues) {
+                if ((obj != null) && ((JToken)obj).HasValues) {
                     bool has_results = false;
                     List<SessionInfo> SessionInfos = null;
                     try {

@@ -276,7 +276,7 @@ namespace SlingshotWPF.Code
 
                 var billingInfo = dict["message"]["account_info"]["billing_info"];
 
-                if (billingInfo != null && billingInfo.HasValues)
+                if (billingInfo != null && ((Newtonsoft.Json.Linq.JToken)billingInfo).HasValues)
                 {
                     try
                     {

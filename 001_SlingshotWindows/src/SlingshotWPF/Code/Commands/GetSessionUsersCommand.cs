@@ -59,7 +59,7 @@ namespace SlingshotWPF.Code
                 hostUser.isHost = true;
 
                 // Iterate over all usersList in the session
-                foreach (KeyValuePair<string, JToken> item in (decodedJson["message"])["users"])
+                foreach (KeyValuePair<string, JToken> item in (JObject)(decodedJson["message"])["users"])
                 {
                     // item.Key is the user's device pk
                     // item.Value is the user's info
@@ -86,7 +86,7 @@ namespace SlingshotWPF.Code
                 }
 
                 // Iterate over any guest users of the session
-                foreach (KeyValuePair<string, JToken> item in decodedJson["message"]["guests"])
+                foreach (KeyValuePair<string, JToken> item in (JObject)decodedJson["message"]["guests"])
                 {
                     // item.Key is the user's device pk
                     // item.Value is the guest users info
