@@ -358,8 +358,15 @@ SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionStop(SlingshotConnection* c, uint3
     {
         return -1;
     }
-    Post(c, [c] { Notify<CookieCallback>(c, DidStop, kCookie); });
     std::lock_guard<std::mutex> guard(c->lock);
+    if (c->stopped)
+    {
+        return -1;
+    }
+    // Notifications still waiting are dropped: after the stop only ConnectionDidStop comes.
+    c->queue.clear();
+    c->queue.push_back([c] { Notify<CookieCallback>(c, DidStop, kCookie); });
+    c->wake.notify_one();
     c->stopped = true;
     c->started = false;
     return 0;

@@ -76,12 +76,25 @@ namespace SlingshotWPF
             ShowStartPage();
         }
 
+        /// <summary>
+        /// Opens the session window and connects to the session; when the window closes the lobby comes back.
+        /// </summary>
         public void ShowSessionWindow(Session session)
         {
+            CurrentSessionPassword = session.Password;
             SessionWindow sessionWindow = new SessionWindow(session, User);
             sessionWindow.Owner = this;
+            sessionWindow.Closed += SessionWindow_Closed;
             sessionWindow.Show();
             SessionController.Create(session, User);
+        }
+
+        private void SessionWindow_Closed(object sender, EventArgs e)
+        {
+            RefreshUserUI();
+            RefreshSlingshotMenu();
+            EnableJoinSessionPage();
+            Activate();
         }
 
         public void RefreshUserUI()

@@ -356,7 +356,7 @@ namespace SlingshotWPF
             else
             {
                 CollapseAnimation.From = SECTION_HEADER_HEIGHT;
-                CollapseAnimation.To = container.ActualHeight;
+                CollapseAnimation.To = container.Children.OfType<FrameworkElement>().Sum(child => child.ActualHeight + child.Margin.Top + child.Margin.Bottom);
             }
 
             container.MinHeight = SECTION_HEADER_HEIGHT;

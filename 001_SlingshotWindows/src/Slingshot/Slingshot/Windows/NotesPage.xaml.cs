@@ -481,7 +481,7 @@ namespace SlingshotWPF
 		{
 			if (NotesWindowFontSize.SelectedItem != null)
 			{
-				DocumentRichTextBox.Selection.ApplyPropertyValue(TextElement.FontSizeProperty, NotesWindowFontSize.SelectedItem);
+				DocumentRichTextBox.Selection.ApplyPropertyValue(TextElement.FontSizeProperty, NotesWindowFontSize.SelectedValue);
 			}
 		}
 		private void LocationAndSizeTrackingTimer_Tick(object sender, EventArgs e)

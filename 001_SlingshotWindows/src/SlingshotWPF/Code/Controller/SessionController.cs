@@ -1143,8 +1143,8 @@ namespace SlingshotWPF.Code.Controller
             {
                 return;
             }
-            sessionController.DisconnectFromSSProtocol(connectionInfo);
             sessionController.connectionInfoDictionary.Remove(session.sessionID);
+            sessionController.DisconnectFromSSProtocol(connectionInfo);
             connectionInfo.slingshot = null;
             sessionController.userList = null;
             sessionController.sessionUsers = null;
@@ -1393,12 +1393,17 @@ namespace SlingshotWPF.Code.Controller
 
         public void GetSessionUsers(Session session)
         {
+            string userId, deviceId, loginCookie;
+            GetUserIDDeviceIDAndLoginCookie(out userId, out deviceId, out loginCookie);
+            CommandQueueController.get().AddCommandToQueueWithCallback(new GetSessionUsersCommand(userId, loginCookie, session.sessionID), this);
         }
 
         public void CommandDidFinishSuccessfully(ICommand command, object responseContext)
         {
             if (command is GetSessionUsersCommand)
             {
+                serverUsers = (Dictionary<string, RCUser>)responseContext;
+                UpdateSessionClientList();
             }
             else if (command is StartSharingCommand)
             {
@@ -1808,7 +1813,8 @@ namespace SlingshotWPF.Code.Controller
         {
             Session session;
             this.cookieToSessionDictionary.TryGetValue(connectionCookie, out session);
-            ConnectionInfoPrivate connectionInfo = _GetOrCreateConnectionInfo(session);
+            ConnectionInfoPrivate connectionInfo;
+            this.connectionInfoDictionary.TryGetValue(session.sessionID, out connectionInfo);
             if (connectionInfo == null)
             {
                 return;
