@@ -240,6 +240,19 @@ static int SetSharing(SlingshotConnection* c, uint32_t cookie, bool sharing)
     return PostClientList(c);
 }
 
+// Mirroring goes to host:port with the AirPlay password; the local user is then sharing.
+static int StartMirroring(SlingshotConnection* c, uint32_t cookie, const char16_t* host, uint16_t port, const char16_t* password)
+{
+    if (!Valid(c, cookie) || host == nullptr)
+    {
+        return -1;
+    }
+    c->identity["mirrorHost"] = host;
+    c->identity["mirrorPassword"] = Text(password);
+    c->settings["mirrorPort"] = port;
+    return SetSharing(c, cookie, true);
+}
+
 static int SetSetting(SlingshotConnection* c, uint32_t cookie, const char* name, uint32_t value)
 {
     if (!Valid(c, cookie))
@@ -519,13 +532,7 @@ SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareDeviceStop(SlingshotConnectio
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareDesktopStart(SlingshotConnection* c, uint32_t connectionCookie, uint32_t desktopIndex,
     const char16_t* host, uint16_t port, const char16_t* password)
 {
-    if (desktopIndex != 0 || SetIdentity(c, connectionCookie, "mirrorHost", host) != 0)
-    {
-        return -1;
-    }
-    c->identity["mirrorPassword"] = Text(password);
-    c->settings["mirrorPort"] = port;
-    return SetSharing(c, connectionCookie, true);
+    return desktopIndex == 0 ? StartMirroring(c, connectionCookie, host, port, password) : -1;
 }
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareDesktopStop(SlingshotConnection* c, uint32_t connectionCookie, uint32_t desktopIndex)
@@ -536,13 +543,7 @@ SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareDesktopStop(SlingshotConnecti
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareAppStart(SlingshotConnection* c, uint32_t connectionCookie, const char16_t* host,
     uint16_t port, const char16_t* password, int64_t appHWND)
 {
-    if (appHWND != kStandInWindow || SetIdentity(c, connectionCookie, "mirrorHost", host) != 0)
-    {
-        return -1;
-    }
-    c->identity["mirrorPassword"] = Text(password);
-    c->settings["mirrorPort"] = port;
-    return SetSharing(c, connectionCookie, true);
+    return appHWND == kStandInWindow ? StartMirroring(c, connectionCookie, host, port, password) : -1;
 }
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareAppStop(SlingshotConnection* c, uint32_t connectionCookie)
