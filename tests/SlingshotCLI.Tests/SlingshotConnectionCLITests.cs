@@ -157,7 +157,7 @@ namespace SlingshotCLI.Tests
         }
 
         [Fact]
-        public void MissingFileFailsItsUpload()
+        public void FailedTransfersAreReported()
         {
             recorder.Expect("ConnectionDidConnect");
             ExpectStarted();
@@ -165,6 +165,18 @@ namespace SlingshotCLI.Tests
             uint fileID = (uint)recorder.Expect("ConnectionDidReceiveFileInfo")[1];
             Assert.Equal(fileID, recorder.Expect("ConnectionDidReceiveFileUploadFailed")[1]);
             Assert.NotEqual(0, connection.ConnectionDownloadFile(cookie, fileID, folder));
+
+            string source = Path.Combine(folder, "moved.txt");
+            File.WriteAllText(source, "soon moved");
+            connection.ConnectionUploadFile(cookie, "moved.txt", source);
+            fileID = (uint)recorder.Expect("ConnectionDidReceiveFileInfo")[1];
+            recorder.Expect("ConnectionDidReceiveFileProgress");
+            recorder.Expect("ConnectionDidReceiveFileProgress");
+            recorder.Expect("ConnectionDidReceiveFileUploadComplete");
+            File.Delete(source);
+            connection.ConnectionDownloadFile(cookie, fileID, Directory.CreateDirectory(Path.Combine(folder, "downloads")).FullName);
+            recorder.Expect("ConnectionDidReceiveFileProgress");
+            Assert.Equal(fileID, recorder.Expect("ConnectionDidReceiveFileDownloadFailed")[1]);
         }
 
         [Fact]
