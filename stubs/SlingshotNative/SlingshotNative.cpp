@@ -230,13 +230,14 @@ static int PostClientList(SlingshotConnection* c)
     return 0;
 }
 
-static int SetSharing(SlingshotConnection* c, uint32_t cookie, bool sharing)
+// Sets one of the local user's flags (muted, held, sharing) and sends the changed client list.
+static int SetUserFlag(SlingshotConnection* c, uint32_t cookie, bool SlingshotConnection::*flag, bool value)
 {
     if (!Valid(c, cookie))
     {
         return -1;
     }
-    c->sharing = sharing;
+    c->*flag = value;
     return PostClientList(c);
 }
 
@@ -250,7 +251,7 @@ static int StartMirroring(SlingshotConnection* c, uint32_t cookie, const char16_
     c->identity["mirrorHost"] = host;
     c->identity["mirrorPassword"] = Text(password);
     c->settings["mirrorPort"] = port;
-    return SetSharing(c, cookie, true);
+    return SetUserFlag(c, cookie, &SlingshotConnection::sharing, true);
 }
 
 static int SetSetting(SlingshotConnection* c, uint32_t cookie, const char* name, uint32_t value)
@@ -426,7 +427,7 @@ SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionSendChatMessage(SlingshotConnectio
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionDisconnectSharingDevice(SlingshotConnection* c, uint32_t connectionCookie)
 {
-    return SetSharing(c, connectionCookie, false);
+    return SetUserFlag(c, connectionCookie, &SlingshotConnection::sharing, false);
 }
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionLocallyMuteUser(SlingshotConnection* c, uint32_t connectionCookie, const char16_t* devicePK, uint32_t mute)
@@ -441,42 +442,22 @@ SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionLocallyMuteUser(SlingshotConnectio
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionHold(SlingshotConnection* c, uint32_t connectionCookie)
 {
-    if (!Valid(c, connectionCookie))
-    {
-        return -1;
-    }
-    c->held = true;
-    return PostClientList(c);
+    return SetUserFlag(c, connectionCookie, &SlingshotConnection::held, true);
 }
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionUnhold(SlingshotConnection* c, uint32_t connectionCookie)
 {
-    if (!Valid(c, connectionCookie))
-    {
-        return -1;
-    }
-    c->held = false;
-    return PostClientList(c);
+    return SetUserFlag(c, connectionCookie, &SlingshotConnection::held, false);
 }
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionMute(SlingshotConnection* c, uint32_t connectionCookie)
 {
-    if (!Valid(c, connectionCookie))
-    {
-        return -1;
-    }
-    c->muted = true;
-    return PostClientList(c);
+    return SetUserFlag(c, connectionCookie, &SlingshotConnection::muted, true);
 }
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionUnmute(SlingshotConnection* c, uint32_t connectionCookie)
 {
-    if (!Valid(c, connectionCookie))
-    {
-        return -1;
-    }
-    c->muted = false;
-    return PostClientList(c);
+    return SetUserFlag(c, connectionCookie, &SlingshotConnection::muted, false);
 }
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionSetHidesMouseCursorWhileMirroring(SlingshotConnection* c, uint32_t connectionCookie, uint32_t hide)
@@ -521,12 +502,12 @@ SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareDeviceStart(SlingshotConnecti
     {
         return -1;
     }
-    return SetSharing(c, connectionCookie, true);
+    return SetUserFlag(c, connectionCookie, &SlingshotConnection::sharing, true);
 }
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareDeviceStop(SlingshotConnection* c, uint32_t connectionCookie)
 {
-    return SetSharing(c, connectionCookie, false);
+    return SetUserFlag(c, connectionCookie, &SlingshotConnection::sharing, false);
 }
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareDesktopStart(SlingshotConnection* c, uint32_t connectionCookie, uint32_t desktopIndex,
@@ -537,7 +518,7 @@ SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareDesktopStart(SlingshotConnect
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareDesktopStop(SlingshotConnection* c, uint32_t connectionCookie, uint32_t desktopIndex)
 {
-    return SetSharing(c, connectionCookie, false);
+    return SetUserFlag(c, connectionCookie, &SlingshotConnection::sharing, false);
 }
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareAppStart(SlingshotConnection* c, uint32_t connectionCookie, const char16_t* host,
@@ -548,7 +529,7 @@ SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareAppStart(SlingshotConnection*
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionShareAppStop(SlingshotConnection* c, uint32_t connectionCookie)
 {
-    return SetSharing(c, connectionCookie, false);
+    return SetUserFlag(c, connectionCookie, &SlingshotConnection::sharing, false);
 }
 
 SLINGSHOT_EXPORT int SLINGSHOT_CALL ConnectionAudioSendStart(SlingshotConnection* c, uint32_t connectionCookie, const char16_t* host,
