@@ -85,8 +85,8 @@ namespace SlingshotWPF
             SessionWindow sessionWindow = new SessionWindow(session, User);
             sessionWindow.Owner = this;
             sessionWindow.Closed += SessionWindow_Closed;
-            sessionWindow.Show();
             SessionController.Create(session, User);
+            sessionWindow.Show();
         }
 
         private void SessionWindow_Closed(object sender, EventArgs e)

@@ -59,7 +59,8 @@ namespace SlingshotWPF
 
         private void FrameTimer_Tick(object sender, EventArgs e)
         {
-            if (!SessionController.GetBackBufferDirty(StreamId))
+            // a wrapper that has not drawn yet draws the frame in the back buffer, whose dirty flag another wrapper may have taken
+            if (!SessionController.GetBackBufferDirty(StreamId) && FrameBitmap != null)
             {
                 return;
             }

@@ -360,6 +360,8 @@ namespace SlingshotWPF
             }
 
             container.MinHeight = SECTION_HEADER_HEIGHT;
+            // an expanded section returns to its natural height, so that cells added later are not cut off
+            CollapseAnimation.FillBehavior = headerView.IsCollapsed ? FillBehavior.HoldEnd : FillBehavior.Stop;
             container.BeginAnimation(StackPanel.HeightProperty, CollapseAnimation);
         }
     }

@@ -1051,6 +1051,12 @@ namespace SlingshotWPF.Code.Controller
                 default:
                     break;
             }
+            string deviceId;
+            string userId;
+            string token;
+            GetUserIDDeviceIDAndLoginCookie(out userId, out deviceId, out token);
+            StopSharingCommand command = new StopSharingCommand(userId, token, sessionController.session.sessionID, sessionController.SharingType);
+            CommandQueueController.get().AddCommandToQueueWithCallback(command, sessionController);
             sessionController.SharingType = Sharing.kSharingNone;
         }
 
