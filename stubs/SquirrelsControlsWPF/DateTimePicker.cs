@@ -40,9 +40,10 @@ namespace SquirrelsControlsWPF
             minuteBox.LostFocus += (sender, e) => MinuteLostFocus?.Invoke(this, e);
         }
 
+        // The date part of SelectedDateTime: null while the time is missing or not a valid one.
         public DateTime? SelectedDate
         {
-            get { return datePicker.SelectedDate; }
+            get { return SelectedDateTime?.Date; }
         }
 
         // The date with the typed hour and minute; null while the date is missing or the time is not a valid one.

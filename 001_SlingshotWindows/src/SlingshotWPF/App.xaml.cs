@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Windows;
+using System.Windows.Threading;
 using Microsoft.Win32;
 using SlingshotWPF.Code;
 
@@ -19,7 +20,8 @@ namespace SlingshotWPF
 
             MainWindow mainWindow = new MainWindow();
             mainWindow.Show();
-            mainWindow.ParseAndApplyCommandlineArguments(e.Args);
+            // the link is applied once the lobby has started: after the join page has loaded and the startup login was queued
+            Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() => mainWindow.ParseAndApplyCommandlineArguments(e.Args)));
         }
 
         /// <summary>

@@ -100,6 +100,10 @@ namespace SlingshotWPF
         public void RefreshUserUI()
         {
             UserText.Text = CookieHolder.IsLoggedIn() ? "Logged in as " + CookieHolder.Email : "Not logged in";
+            if (!CookieHolder.IsLoggedIn())
+            {
+                SessionInfo.RecentAndUpcomingSessions = null;
+            }
             SetupJoinPage(false);
         }
 
@@ -171,6 +175,7 @@ namespace SlingshotWPF
 
         public void Quit()
         {
+            CommandQueueController.destroy();
             Application.Current.Shutdown();
         }
 
@@ -188,60 +193,81 @@ namespace SlingshotWPF
 
         private void JoinTab_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("JoinTab_Click", SlingshotLog.Level.Information);
+
             ShowStartPage();
         }
 
         private void CreateTab_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("CreateTab_Click", SlingshotLog.Level.Information);
+
             frame.Navigate(createSessionPage ?? (createSessionPage = new CreateSessionPage()));
         }
 
         private void SignUpMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("SignUpMenuItem_Click", SlingshotLog.Level.Information);
+
             frame.Navigate(new SignupPage());
         }
 
         private void ForgotPasswordMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("ForgotPasswordMenuItem_Click", SlingshotLog.Level.Information);
+
             frame.Navigate(new ForgotPasswordPage());
         }
 
         private void LogOutMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("LogOutMenuItem_Click", SlingshotLog.Level.Information);
+
             User = null;
             CookieHolder.EnsureLoggedOut();
-            SessionInfo.RecentAndUpcomingSessions = null;
             RefreshUserUI();
             RefreshSlingshotMenu();
         }
 
         private void AboutMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("AboutMenuItem_Click", SlingshotLog.Level.Information);
+
             OpenAboutSlingshotWindow(null);
         }
 
         private void CheckForUpdatesMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("CheckForUpdatesMenuItem_Click", SlingshotLog.Level.Information);
+
             CheckForUpdates();
         }
 
         private void PreferencesMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("PreferencesMenuItem_Click", SlingshotLog.Level.Information);
+
             OpenPreferencesWindow(null);
         }
 
         private void HelpMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("HelpMenuItem_Click", SlingshotLog.Level.Information);
+
             OpenHelp();
         }
 
         private void OpenLogsMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("OpenLogsMenuItem_Click", SlingshotLog.Level.Information);
+
             OpenLogs();
         }
 
         private void QuitMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("QuitMenuItem_Click", SlingshotLog.Level.Information);
+
             Quit();
         }
 

@@ -1,4 +1,5 @@
 using System.Windows;
+using SlingshotWPF.Code;
 
 namespace SlingshotWPF
 {
@@ -18,6 +19,8 @@ namespace SlingshotWPF
 
         private void UpdateButton_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("UpdateButton_Click", SlingshotLog.Level.Information);
+
             DialogResult = true;
         }
     }

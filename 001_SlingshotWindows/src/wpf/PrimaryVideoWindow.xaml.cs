@@ -135,6 +135,8 @@ namespace SlingshotWPF
 
         private void Video_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            SlingshotLog.WriteLine("Video_MouseLeftButtonDown", SlingshotLog.Level.Information);
+
             if (e.ClickCount != 2)
             {
                 return;

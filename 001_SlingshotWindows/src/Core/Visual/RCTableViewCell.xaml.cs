@@ -198,6 +198,8 @@ namespace SlingshotWPF
 
         private void FileActionButton_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("FileActionButton_Click", SlingshotLog.Level.Information);
+
             switch (file.Status)
             {
                 case RCSessionFileStatus.RCSessionFileStatusUploading:
@@ -221,12 +223,16 @@ namespace SlingshotWPF
 
         private void DeleteFileButton_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("DeleteFileButton_Click", SlingshotLog.Level.Information);
+
             SessionController.DeleteFile(file.ID);
         }
 
         // In a lobby cell, mutes that user's audio here only.
         private void MuteButton_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("MuteButton_Click", SlingshotLog.Level.Information);
+
             if (cellStyle == RCTableViewCellStyle.RCTableViewCellStyleLobbyCell)
             {
                 SessionController.MuteUser(MuteButton.IsChecked == true, user);

@@ -74,6 +74,7 @@ namespace SlingshotWPF
                 msgWindow.ShowDialog();
 
                 EmailTextBox.HasError = true;
+                EnableFields(true);
                 return;
             }
 
@@ -84,6 +85,7 @@ namespace SlingshotWPF
                 msgWindow.ShowDialog();
 
                 PasswordTextBox.HasError = true;
+                EnableFields(true);
                 return;
             }
 

@@ -51,6 +51,8 @@ namespace SlingshotWPF
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
+            SlingshotLog.WriteLine("CancelButton_Click", SlingshotLog.Level.Information);
+
             CancelSharing();
         }
 

@@ -723,7 +723,6 @@ namespace SlingshotCLI
         {
             NativeMethods.SetBackBufferPoint(this.nativeSlingshotConnection, streamID, x, y);
         }
-    
 
         public unsafe int ConnectionSetAudioInputDevice(uint connectionCookie, string deviceID, out uint status)
         {

@@ -59,7 +59,7 @@ namespace SlingshotWPF.Code
             if (_AvatarUrl!=value) { 
                 _AvatarUrl = value;
                 NotifyPropertyChanged("AvatarUrl");
-                Application.Current.Dispatcher.Invoke(new System.Action(() =>
+                Application.Current.Dispatcher.BeginInvoke(new System.Action(() =>
                 {
                     Avatar = AvatarCache.GetImageFromUrl(_AvatarUrl);
                 }));
