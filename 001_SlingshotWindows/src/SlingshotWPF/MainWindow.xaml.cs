@@ -100,11 +100,7 @@ namespace SlingshotWPF
         public void RefreshUserUI()
         {
             UserText.Text = CookieHolder.IsLoggedIn() ? "Logged in as " + CookieHolder.Email : "Not logged in";
-            if (!CookieHolder.IsLoggedIn())
-            {
-                SessionInfo.RecentAndUpcomingSessions = null;
-            }
-            SetupJoinPage(false);
+            SetupJoinPage(!CookieHolder.IsLoggedIn());
         }
 
         public void RefreshSlingshotMenu()
