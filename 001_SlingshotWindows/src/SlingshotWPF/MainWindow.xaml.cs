@@ -77,7 +77,7 @@ namespace SlingshotWPF
         }
 
         /// <summary>
-        /// Opens the session window and connects to the session; when the window closes the lobby comes back.
+        /// Opens the session window and connects to the session; the lobby is disabled until the window closes.
         /// </summary>
         public void ShowSessionWindow(Session session)
         {
@@ -85,12 +85,14 @@ namespace SlingshotWPF
             SessionWindow sessionWindow = new SessionWindow(session, User);
             sessionWindow.Owner = this;
             sessionWindow.Closed += SessionWindow_Closed;
+            IsEnabled = false;
             SessionController.Create(session, User);
             sessionWindow.Show();
         }
 
         private void SessionWindow_Closed(object sender, EventArgs e)
         {
+            IsEnabled = true;
             RefreshUserUI();
             RefreshSlingshotMenu();
             EnableJoinSessionPage();

@@ -58,7 +58,7 @@ namespace SlingshotWPF
 			{
 				NotesWindowFontSize.Items.Add(new KeyValuePair<double, double>(i, i));
 			}
-			NotesWindowFontSize.SelectedValue = 15;
+			NotesWindowFontSize.SelectedValue = 15d;
 		}
 		private void NotesPage_Loaded(object sender, RoutedEventArgs e)
 		{
