@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -125,6 +126,22 @@ namespace SlingshotCLI.Tests
             Assert.Equal("ello small world", document[1]);
             Assert.Equal(0u, document[2]);
             Assert.Equal(16u, document[3]);
+        }
+
+        [Fact]
+        public void NotesEditsReleaseTheirCopiesOfTheText()
+        {
+            string text = new string('x', 1 << 20);
+            Process process = Process.GetCurrentProcess();
+            long before = process.WorkingSet64;
+            for (int i = 0; i < 100; i++)
+            {
+                Assert.Equal(0, connection.ConnectionDocumentContentChangeAppend(cookie, text, 0, 0));
+                Assert.Equal(0, connection.ConnectionDocumentContentChangeReplace(cookie, text, 0, (uint)text.Length));
+                Assert.Equal(0, connection.ConnectionDocumentContentChangeDelete(cookie, 0, (uint)text.Length));
+            }
+            process.Refresh();
+            Assert.InRange(process.WorkingSet64 - before, long.MinValue, 100L << 20);
         }
 
         [Fact]

@@ -83,7 +83,7 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionCreate(out uint connectionCookie, string host, ushort port, string sessionID, string userID, string loginCookie, string displayName, string deviceName, string deviceID, string devicePK, string password)
         {
-            IntPtr pJ;
+            IntPtr pJ = IntPtr.Zero;
             char* _J_synthesized_trans_addr_var_3;
             if (password == null)
             {
@@ -94,7 +94,7 @@ namespace SlingshotCLI
                 pJ = Marshal.StringToBSTR(password);
                 _J_synthesized_trans_addr_var_3 = (char*)pJ.ToPointer();
             }
-            IntPtr pI;
+            IntPtr pI = IntPtr.Zero;
             char* _I_synthesized_trans_addr_var_3;
             if (devicePK == null)
             {
@@ -105,7 +105,7 @@ namespace SlingshotCLI
                 pI = Marshal.StringToBSTR(devicePK);
                 _I_synthesized_trans_addr_var_3 = (char*)pI.ToPointer();
             }
-            IntPtr pH;
+            IntPtr pH = IntPtr.Zero;
             char* _H_synthesized_trans_addr_var_3;
             if (deviceID == null)
             {
@@ -116,7 +116,7 @@ namespace SlingshotCLI
                 pH = Marshal.StringToBSTR(deviceID);
                 _H_synthesized_trans_addr_var_3 = (char*)pH.ToPointer();
             }
-            IntPtr pG;
+            IntPtr pG = IntPtr.Zero;
             char* _G_synthesized_trans_addr_var_3;
             if (deviceName == null)
             {
@@ -127,7 +127,7 @@ namespace SlingshotCLI
                 pG = Marshal.StringToBSTR(deviceName);
                 _G_synthesized_trans_addr_var_3 = (char*)pG.ToPointer();
             }
-            IntPtr pF;
+            IntPtr pF = IntPtr.Zero;
             char* _F_synthesized_trans_addr_var_3;
             if (displayName == null)
             {
@@ -138,7 +138,7 @@ namespace SlingshotCLI
                 pF = Marshal.StringToBSTR(displayName);
                 _F_synthesized_trans_addr_var_3 = (char*)pF.ToPointer();
             }
-            IntPtr pE;
+            IntPtr pE = IntPtr.Zero;
             char* _E_synthesized_trans_addr_var_3;
             if (loginCookie == null)
             {
@@ -149,7 +149,7 @@ namespace SlingshotCLI
                 pE = Marshal.StringToBSTR(loginCookie);
                 _E_synthesized_trans_addr_var_3 = (char*)pE.ToPointer();
             }
-            IntPtr pD;
+            IntPtr pD = IntPtr.Zero;
             char* _D_synthesized_trans_addr_var_3;
             if (userID == null)
             {
@@ -160,7 +160,7 @@ namespace SlingshotCLI
                 pD = Marshal.StringToBSTR(userID);
                 _D_synthesized_trans_addr_var_3 = (char*)pD.ToPointer();
             }
-            IntPtr pC;
+            IntPtr pC = IntPtr.Zero;
             char* _C_synthesized_trans_addr_var_3;
             if (sessionID == null)
             {
@@ -171,7 +171,7 @@ namespace SlingshotCLI
                 pC = Marshal.StringToBSTR(sessionID);
                 _C_synthesized_trans_addr_var_3 = (char*)pC.ToPointer();
             }
-            IntPtr pA;
+            IntPtr pA = IntPtr.Zero;
             char* _A_synthesized_trans_addr_var_3;
             if (host == null)
             {
@@ -183,7 +183,22 @@ namespace SlingshotCLI
                 _A_synthesized_trans_addr_var_3 = (char*)pA.ToPointer();
             }
 
-            return NativeMethods.ConnectionCreate(nativeSlingshotConnection, out connectionCookie, _A_synthesized_trans_addr_var_3, port, _C_synthesized_trans_addr_var_3, _D_synthesized_trans_addr_var_3, _E_synthesized_trans_addr_var_3, _F_synthesized_trans_addr_var_3, _G_synthesized_trans_addr_var_3, _H_synthesized_trans_addr_var_3, _I_synthesized_trans_addr_var_3, _J_synthesized_trans_addr_var_3);
+            try
+            {
+                return NativeMethods.ConnectionCreate(nativeSlingshotConnection, out connectionCookie, _A_synthesized_trans_addr_var_3, port, _C_synthesized_trans_addr_var_3, _D_synthesized_trans_addr_var_3, _E_synthesized_trans_addr_var_3, _F_synthesized_trans_addr_var_3, _G_synthesized_trans_addr_var_3, _H_synthesized_trans_addr_var_3, _I_synthesized_trans_addr_var_3, _J_synthesized_trans_addr_var_3);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(pJ);
+                Marshal.FreeBSTR(pI);
+                Marshal.FreeBSTR(pH);
+                Marshal.FreeBSTR(pG);
+                Marshal.FreeBSTR(pF);
+                Marshal.FreeBSTR(pE);
+                Marshal.FreeBSTR(pD);
+                Marshal.FreeBSTR(pC);
+                Marshal.FreeBSTR(pA);
+            }
         }
 
         public unsafe int ConnectionDestroy(uint connectionCookie ) 
@@ -203,7 +218,7 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionSetClientInfo(uint connectionCookie, string clientBuild, string clientVersion, string operatingSystem, string hardware)
         {
-            IntPtr p4;
+            IntPtr p4 = IntPtr.Zero;
             char* _N_synthesized_trans_addr_var_3;
             if (hardware == null)
             {
@@ -218,7 +233,7 @@ namespace SlingshotCLI
             }
 
 
-            IntPtr p3;
+            IntPtr p3 = IntPtr.Zero;
             char* _M_synthesized_trans_addr_var_3;
             if (operatingSystem == null)
             {
@@ -232,7 +247,7 @@ namespace SlingshotCLI
                 _M_synthesized_trans_addr_var_3 = (char*)p3.ToPointer();
             }
 
-            IntPtr p2;
+            IntPtr p2 = IntPtr.Zero;
             char* _L_synthesized_trans_addr_var_3;
             if (clientVersion == null)
             {
@@ -246,7 +261,7 @@ namespace SlingshotCLI
                 _L_synthesized_trans_addr_var_3 = (char*)p2.ToPointer();
             }
 
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _K_synthesized_trans_addr_var_3;
             if (clientBuild == null)
             {
@@ -264,7 +279,17 @@ namespace SlingshotCLI
 
 
 
-            return  NativeMethods.ConnectionSetClientInfo(this.nativeSlingshotConnection, connectionCookie,  _K_synthesized_trans_addr_var_3,  _L_synthesized_trans_addr_var_3,   _M_synthesized_trans_addr_var_3 ,   _N_synthesized_trans_addr_var_3   );
+            try
+            {
+                return NativeMethods.ConnectionSetClientInfo(this.nativeSlingshotConnection, connectionCookie,  _K_synthesized_trans_addr_var_3,  _L_synthesized_trans_addr_var_3,   _M_synthesized_trans_addr_var_3 ,   _N_synthesized_trans_addr_var_3   );
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p4);
+                Marshal.FreeBSTR(p3);
+                Marshal.FreeBSTR(p2);
+                Marshal.FreeBSTR(p1);
+            }
         }
 
 
@@ -272,7 +297,7 @@ namespace SlingshotCLI
         {
 
 
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _A_synthesized_trans_addr_var_3;
             if (message == null)
             {
@@ -287,7 +312,14 @@ namespace SlingshotCLI
             }
 
 
-            return NativeMethods.ConnectionSendChatMessage(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+            try
+            {
+                return NativeMethods.ConnectionSendChatMessage(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p1);
+            }
 
         }
 
@@ -300,7 +332,7 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionLocallyMuteUser(uint connectionCookie, string devicePK, uint mute)
         {
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _A_synthesized_trans_addr_var_3;
             if (devicePK == null)
             {
@@ -313,7 +345,14 @@ namespace SlingshotCLI
                 p1 = Marshal.StringToBSTR(devicePK);
                 _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
             }
-            return NativeMethods.ConnectionLocallyMuteUser(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, mute);
+            try
+            {
+                return NativeMethods.ConnectionLocallyMuteUser(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, mute);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p1);
+            }
         }
 
 
@@ -361,7 +400,7 @@ namespace SlingshotCLI
         {
 
 
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _A_synthesized_trans_addr_var_3;
             if (devicePK == null)
             {
@@ -374,7 +413,14 @@ namespace SlingshotCLI
                 p1 = Marshal.StringToBSTR(devicePK);
                 _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
             }
-            return NativeMethods.ConnectionRespondToPermissionToShare(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, allowed);
+            try
+            {
+                return NativeMethods.ConnectionRespondToPermissionToShare(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, allowed);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p1);
+            }
         }
 
         public unsafe int ConnectionSetShowsMirroredDevice(uint connectionCookie, uint enabled)
@@ -384,7 +430,7 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionSetShareDeviceName(uint connectionCookie, string deviceName)
         {
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _A_synthesized_trans_addr_var_3;
             if (deviceName == null)
             {
@@ -396,12 +442,19 @@ namespace SlingshotCLI
                 _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
             }
 
-            return NativeMethods.ConnectionSetShareDeviceName(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+            try
+            {
+                return NativeMethods.ConnectionSetShareDeviceName(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p1);
+            }
         }
 
         public unsafe int ConnectionShareDeviceStart(uint connectionCookie, string mdnsRecords)
         {
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _A_synthesized_trans_addr_var_3;
             if (mdnsRecords == null)
             {
@@ -414,7 +467,14 @@ namespace SlingshotCLI
                 p1 = Marshal.StringToBSTR(mdnsRecords);
                 _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
             }
-            return NativeMethods.ConnectionShareDeviceStart(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+            try
+            {
+                return NativeMethods.ConnectionShareDeviceStart(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p1);
+            }
         }
 
 
@@ -426,7 +486,7 @@ namespace SlingshotCLI
         public unsafe int ConnectionShareDesktopStart(uint connectionCookie, uint desktopIndex, string host, ushort port, string password)
         {
 
-            IntPtr p2;
+            IntPtr p2 = IntPtr.Zero;
             char* _G_synthesized_trans_addr_var_3;
             if (password == null)
             {
@@ -439,7 +499,7 @@ namespace SlingshotCLI
             }
 
 
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _F_synthesized_trans_addr_var_3;
             if (host == null)
             {
@@ -450,7 +510,15 @@ namespace SlingshotCLI
                 p1 = Marshal.StringToBSTR(host);
                 _F_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
             }
-            return NativeMethods.ConnectionShareDesktopStart(nativeSlingshotConnection, connectionCookie, desktopIndex, _F_synthesized_trans_addr_var_3, port, _G_synthesized_trans_addr_var_3);
+            try
+            {
+                return NativeMethods.ConnectionShareDesktopStart(nativeSlingshotConnection, connectionCookie, desktopIndex, _F_synthesized_trans_addr_var_3, port, _G_synthesized_trans_addr_var_3);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p2);
+                Marshal.FreeBSTR(p1);
+            }
         }
 
         public unsafe int ConnectionShareDesktopStop(uint connectionCookie, uint desktopIndex)
@@ -460,7 +528,7 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionShareAppStart(uint connectionCookie, string host, ushort port, string password, Int64 appHWND)
         {
-            IntPtr p2;
+            IntPtr p2 = IntPtr.Zero;
             char* _H_synthesized_trans_addr_var_3;
             if (password == null)
             {
@@ -473,7 +541,7 @@ namespace SlingshotCLI
             }
 
 
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _G_synthesized_trans_addr_var_3;
             if (host == null)
             {
@@ -484,7 +552,15 @@ namespace SlingshotCLI
                 p1 = Marshal.StringToBSTR(host);
                 _G_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
             }
-            return NativeMethods.ConnectionShareAppStart(nativeSlingshotConnection, connectionCookie, _G_synthesized_trans_addr_var_3, port, _H_synthesized_trans_addr_var_3, appHWND);
+            try
+            {
+                return NativeMethods.ConnectionShareAppStart(nativeSlingshotConnection, connectionCookie, _G_synthesized_trans_addr_var_3, port, _H_synthesized_trans_addr_var_3, appHWND);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p2);
+                Marshal.FreeBSTR(p1);
+            }
         }
 
         public unsafe int ConnectionShareAppStop(uint connectionCookie)
@@ -498,7 +574,7 @@ namespace SlingshotCLI
         public unsafe int ConnectionAudioSendStart(uint connectionCookie, string host, ushort port, string password)
         {
 
-            IntPtr p2;
+            IntPtr p2 = IntPtr.Zero;
             char* _E_synthesized_trans_addr_var_3;
             if (password == null)
             {
@@ -511,7 +587,7 @@ namespace SlingshotCLI
             }
 
 
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _D_synthesized_trans_addr_var_3;
             if (host == null)
             {
@@ -522,7 +598,15 @@ namespace SlingshotCLI
                 p1 = Marshal.StringToBSTR(host);
                 _D_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
             }
-            return NativeMethods.ConnectionAudioSendStart(nativeSlingshotConnection, connectionCookie, _D_synthesized_trans_addr_var_3, port, _E_synthesized_trans_addr_var_3);
+            try
+            {
+                return NativeMethods.ConnectionAudioSendStart(nativeSlingshotConnection, connectionCookie, _D_synthesized_trans_addr_var_3, port, _E_synthesized_trans_addr_var_3);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p2);
+                Marshal.FreeBSTR(p1);
+            }
         }
 
         public unsafe int ConnectionAudioSendStop(uint connectionCookie)
@@ -548,7 +632,7 @@ namespace SlingshotCLI
         public unsafe int ConnectionSetDefaultDownloadsPath(uint connectionCookie, string path)
         {
 
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _A_synthesized_trans_addr_var_3;
             if (path == null)
             {
@@ -559,7 +643,14 @@ namespace SlingshotCLI
                 p1 = Marshal.StringToBSTR(path);
                 _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
             }
-            return NativeMethods.ConnectionSetDefaultDownloadsPath(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+            try
+            {
+                return NativeMethods.ConnectionSetDefaultDownloadsPath(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p1);
+            }
         }
 
         public unsafe int ConnectionCancelFileDownload(uint connectionCookie, uint fileID)
@@ -577,7 +668,7 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionDownloadFile(uint connectionCookie, uint fileID, string downloadPath)
         {
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _B_synthesized_trans_addr_var_3;
             if (downloadPath == null)
             {
@@ -592,12 +683,19 @@ namespace SlingshotCLI
                 _B_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
             }
 
-            return NativeMethods.ConnectionDownloadFile(nativeSlingshotConnection, connectionCookie, fileID, _B_synthesized_trans_addr_var_3 );
+            try
+            {
+                return NativeMethods.ConnectionDownloadFile(nativeSlingshotConnection, connectionCookie, fileID, _B_synthesized_trans_addr_var_3 );
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p1);
+            }
         }
 
         public unsafe int ConnectionUploadFile(uint connectionCookie, string fileName, string filePath)
         {
-            IntPtr p2;
+            IntPtr p2 = IntPtr.Zero;
             char* _G_synthesized_trans_addr_var_3;
             if (filePath == null)
             {
@@ -608,7 +706,7 @@ namespace SlingshotCLI
                 p2 = Marshal.StringToBSTR(filePath);
                 _G_synthesized_trans_addr_var_3 = (char*)p2.ToPointer();
             }
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _F_synthesized_trans_addr_var_3;
             if (fileName == null)
             {
@@ -619,7 +717,15 @@ namespace SlingshotCLI
                 p1 = Marshal.StringToBSTR(fileName);
                 _F_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
             }
-            return NativeMethods.ConnectionUploadFile(nativeSlingshotConnection, connectionCookie, _F_synthesized_trans_addr_var_3, _G_synthesized_trans_addr_var_3);
+            try
+            {
+                return NativeMethods.ConnectionUploadFile(nativeSlingshotConnection, connectionCookie, _F_synthesized_trans_addr_var_3, _G_synthesized_trans_addr_var_3);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p2);
+                Marshal.FreeBSTR(p1);
+            }
         }
         
         public unsafe int ConnectionDeleteFile(uint connectionCookie, uint fileID)
@@ -630,7 +736,7 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionDocumentContentChangeAppend(uint connectionCookie, string contentChange, uint atLocation, uint withLength)
         {
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _A_synthesized_trans_addr_var_3;
             if (contentChange == null)
             {
@@ -643,13 +749,20 @@ namespace SlingshotCLI
                 p1 = Marshal.StringToBSTR(contentChange);
                 _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
             }
-            return NativeMethods.ConnectionDocumentContentChangeAppend(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, atLocation, withLength);
+            try
+            {
+                return NativeMethods.ConnectionDocumentContentChangeAppend(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, atLocation, withLength);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p1);
+            }
         }
 
         public unsafe int ConnectionDocumentContentChangeReplace(uint connectionCookie, string contentChange, uint atLocation, uint withLength)
         {
 
-            IntPtr p1;
+            IntPtr p1 = IntPtr.Zero;
             char* _A_synthesized_trans_addr_var_3;
             if (contentChange == null)
             {
@@ -662,7 +775,14 @@ namespace SlingshotCLI
                 p1 = Marshal.StringToBSTR(contentChange);
                 _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
             }
-            return NativeMethods.ConnectionDocumentContentChangeReplace(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, atLocation, withLength);
+            try
+            {
+                return NativeMethods.ConnectionDocumentContentChangeReplace(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, atLocation, withLength);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(p1);
+            }
         }
 
         public unsafe int ConnectionDocumentContentChangeDelete(uint connectionCookie, uint atLocation, uint withLength)
@@ -726,7 +846,7 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionSetAudioInputDevice(uint connectionCookie, string deviceID, out uint status)
         {
-            IntPtr pA;
+            IntPtr pA = IntPtr.Zero;
             char* _A_synthesized_trans_addr_var_3;
             if (deviceID == null)
             {
@@ -737,12 +857,19 @@ namespace SlingshotCLI
                 pA = Marshal.StringToBSTR(deviceID);
                 _A_synthesized_trans_addr_var_3 = (char*)pA.ToPointer();
             }
-            return NativeMethods.ConnectionSetAudioInputDevice(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, out status);
+            try
+            {
+                return NativeMethods.ConnectionSetAudioInputDevice(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, out status);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(pA);
+            }
         }
 
         public unsafe int ConnectionSetAudioOutputDevice(uint connectionCookie, string deviceID, out uint status)
         {
-            IntPtr pA;
+            IntPtr pA = IntPtr.Zero;
             char* _A_synthesized_trans_addr_var_3;
             if (deviceID == null)
             {
@@ -753,12 +880,19 @@ namespace SlingshotCLI
                 pA = Marshal.StringToBSTR(deviceID);
                 _A_synthesized_trans_addr_var_3 = (char*)pA.ToPointer();
             }
-            return NativeMethods.ConnectionSetAudioOutputDevice(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, out status);
+            try
+            {
+                return NativeMethods.ConnectionSetAudioOutputDevice(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, out status);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(pA);
+            }
         }
 
         public unsafe int ConnectionSetVideoDevice(uint connectionCookie, string deviceLink, out uint status)
         {
-            IntPtr pA;
+            IntPtr pA = IntPtr.Zero;
             char* _A_synthesized_trans_addr_var_3;
             if (deviceLink == null)
             {
@@ -769,7 +903,14 @@ namespace SlingshotCLI
                 pA = Marshal.StringToBSTR(deviceLink);
                 _A_synthesized_trans_addr_var_3 = (char*)pA.ToPointer();
             }
-            return NativeMethods.ConnectionSetVideoDevice(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, out status);
+            try
+            {
+                return NativeMethods.ConnectionSetVideoDevice(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, out status);
+            }
+            finally
+            {
+                Marshal.FreeBSTR(pA);
+            }
         }
 
         public unsafe int ConnectionVideoIsStarted(uint connectionCookie, out int videoState)
