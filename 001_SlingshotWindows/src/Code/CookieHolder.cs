@@ -126,6 +126,9 @@ namespace SlingshotWPF.Code {
                 if (IsLoggedIn()) {
                     SlingshotSettings.AuthToken = LoginCookie;
                     SlingshotSettings.UserId = UserId;
+                } else {
+                    SlingshotSettings.AuthToken = null;
+                    SlingshotSettings.UserId = null;
                 }
             } else {
                 SlingshotSettings.UserDisplayName = null;

@@ -515,9 +515,10 @@ namespace SlingshotWPF.Code
             //get the full path of where to write the preferences file
             string Path = GetPreferencesFilePath();
             //write out to file
+            XmlTextWriter sw = null;
             try
             {
-                XmlTextWriter sw = new XmlTextWriter(Path, System.Text.Encoding.UTF8);
+                sw = new XmlTextWriter(Path, System.Text.Encoding.UTF8);
                 sw.WriteStartDocument();
                 sw.WriteStartElement("Preferences");
                 foreach (string key in PreferenceDictionary.Keys)
@@ -550,6 +551,10 @@ namespace SlingshotWPF.Code
                 {
                     SlingshotLog.WriteLine("Error saving preferences file. Exception: " + ex.Message, SlingshotLog.Level.Error);
                 }
+            }
+            finally
+            {
+                sw?.Close();
             }
         }
 

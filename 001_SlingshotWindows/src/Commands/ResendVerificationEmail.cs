@@ -44,6 +44,10 @@ namespace SlingshotWPF.Code.Commands
             {
                 callback.CommandDidFinishSuccessfully(this, responseContext);
             }
+            else
+            {
+                callback.CommandDidFailWithError(this, null, null, responseContext);
+            }
         }
     }
 }

@@ -69,10 +69,18 @@ namespace SlingshotWPF.Code.Controller
                 ICommand command = commandQueue.Dequeue();
                 ICommandCallback commandCallback = commandCallbackQueue.Dequeue();
 
-                Monitor.Enter(this);
-                currentCommandCallback = commandCallback;
-                command.process(this);
+                // the queue is free while the command runs, so that its request does not hold up the callers that enqueue
                 Monitor.Exit(this);
+                currentCommandCallback = commandCallback;
+                try
+                {
+                    command.process(this);
+                }
+                catch (System.Exception e)
+                {
+                    CommandDidFailWithError(command, e.Message, null, null);
+                }
+                Monitor.Enter(this);
             }
             Monitor.Exit(this);
         }

@@ -634,6 +634,48 @@ namespace SlingshotWPF.Code
             str = null;
             dbl = 0.0;
 
+            settings.TryGetValue("NotesWindowTop", out str);
+            if (!string.IsNullOrEmpty(str))
+            {
+                if (double.TryParse(str, out dbl))
+                {
+                    NotesWindowTop = dbl;
+                }
+                else {
+                    NotesWindowTop = null;
+                }
+            }
+            str = null;
+            dbl = 0.0;
+
+            settings.TryGetValue("NotesWindowLeft", out str);
+            if (!string.IsNullOrEmpty(str))
+            {
+                if (double.TryParse(str, out dbl))
+                {
+                    NotesWindowLeft = dbl;
+                }
+                else {
+                    NotesWindowLeft = null;
+                }
+            }
+            str = null;
+            dbl = 0.0;
+
+            settings.TryGetValue("NotesWindowHeight", out str);
+            if (!string.IsNullOrEmpty(str))
+            {
+                if (double.TryParse(str, out dbl))
+                {
+                    NotesWindowHeight = dbl;
+                }
+                else {
+                    NotesWindowHeight = null;
+                }
+            }
+            str = null;
+            dbl = 0.0;
+
             settings.TryGetValue("PrimaryVideoWindowTop", out str);
             if (!string.IsNullOrEmpty(str))
             {
@@ -997,12 +1039,13 @@ namespace SlingshotWPF.Code
             
 			string settingsFilePath = GetSettingsFilePath();
 
-            try
+            Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
             {
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                XmlTextWriter writer = null;
+                try
                 {
                     // create XML file writer, set to encode in UTF-8 
-                    XmlTextWriter writer = new XmlTextWriter(settingsFilePath, Encoding.UTF8);
+                    writer = new XmlTextWriter(settingsFilePath, Encoding.UTF8);
 
                     // write the start of our document
                     writer.WriteStartDocument();
@@ -1038,16 +1081,20 @@ namespace SlingshotWPF.Code
                     // write the XML to the underlying stream
                     writer.Flush();
                     writer.Close();
-                }));
-            }
-            catch (IOException io)
-            {
-                SlingshotLog.WriteLine("Settings file is locked and cannot be written to. Exception: " + io.Message, SlingshotLog.Level.Critical);
-            }
-            catch (Exception ex)
-            {
-                SlingshotLog.WriteLine("Unable to save Settings. Exception: " + ex.Message, SlingshotLog.Level.Critical);
-            }
+                }
+                catch (IOException io)
+                {
+                    SlingshotLog.WriteLine("Settings file is locked and cannot be written to. Exception: " + io.Message, SlingshotLog.Level.Critical);
+                }
+                catch (Exception ex)
+                {
+                    SlingshotLog.WriteLine("Unable to save Settings. Exception: " + ex.Message, SlingshotLog.Level.Critical);
+                }
+                finally
+                {
+                    writer?.Close();
+                }
+            }));
 		}
 
         /// <summary>

@@ -188,10 +188,11 @@ namespace SlingshotWPF
             if (String.IsNullOrEmpty(selectedPath) == false)
             {
 
-                // Write some data to test the write access
+                // Write some data to test the write access, in a new file that is no user's
+                string testFilePath = Path.Combine(selectedPath, Path.GetRandomFileName());
                 try
                 {
-                    using (FileStream stream = new FileStream(selectedPath + "\\test.txt", FileMode.Create))
+                    using (FileStream stream = new FileStream(testFilePath, FileMode.CreateNew))
                     {
                         using (TextWriter writer = new StreamWriter(stream))
                         {
@@ -202,7 +203,7 @@ namespace SlingshotWPF
                     }
 
                     // Delete the file
-                    File.Delete(selectedPath + "\\test.txt");
+                    File.Delete(testFilePath);
                 }
                 catch (Exception exception)
                 {

@@ -47,7 +47,7 @@ namespace SlingshotWPF
             SlingshotLog.WriteLine("AboutWindow_Closed", SlingshotLog.Level.Information);
             if (this.Owner != null)
             {
-                this.Owner.BringIntoView();
+                this.Owner.Activate();
             }
         }
 

@@ -98,7 +98,7 @@ namespace SlingshotWPF
         public void AbsorbExternalVideo(VideoWrapper video)
         {
             ExternalWindows.Remove(video.StreamId);
-            if (!IsTornDown)
+            if (!IsTornDown && Videos.Count < MaxVideos)
             {
                 AddVideo(new VideoWrapper(video.VideoFrameSize.Width, video.VideoFrameSize.Height, video.StreamId, video.DevicePK, VideoWrapper.WrapperState.Primary) { DisplayTitle = video.DisplayTitle });
             }

@@ -18,7 +18,7 @@ namespace SlingshotWPF.Code {
             this.userName = userName;
         }
 
-        public PrepareLobbyCellCommand(RCUser user) {
+        public PrepareLobbyCellCommand(RCUser user) : this(user.userID, user.AvatarUrl, user.DisplayName) {
             this.user = user;
         }
 

@@ -83,7 +83,7 @@ namespace SlingshotWPF
                     headerView.IsCollapsed = false;
 
                     CollapseAnimation.From = SECTION_HEADER_HEIGHT;
-                    CollapseAnimation.To = container.ActualHeight;
+                    CollapseAnimation.To = container.Children.OfType<FrameworkElement>().Sum(child => child.ActualHeight + child.Margin.Top + child.Margin.Bottom);
                 }
                 else if (headerView.IsCollapsed == false)
                 {    
@@ -96,6 +96,7 @@ namespace SlingshotWPF
                     }
                 }
 
+                CollapseAnimation.FillBehavior = headerView.IsCollapsed ? FillBehavior.HoldEnd : FillBehavior.Stop;
                 container.BeginAnimation(StackPanel.HeightProperty, CollapseAnimation);
             }
         }

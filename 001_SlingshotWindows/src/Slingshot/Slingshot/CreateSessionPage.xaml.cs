@@ -64,7 +64,7 @@ namespace SlingshotWPF
 
         private void Login()
         {
-            string email = CookieHolder.Email;
+            string email = EmailTextBox.Text.Trim();
             string password = CookieHolder.Password;
 
             if (String.IsNullOrEmpty(email))
@@ -187,7 +187,7 @@ namespace SlingshotWPF
                     return;
                 }
 
-                NumHoursDifference = 1.0;
+                NumHoursDifference = (dttmpkStop.SelectedDateTime.Value - dttmpkStart.SelectedDateTime.Value).TotalHours;
             }
         }
 

@@ -487,6 +487,7 @@ namespace SlingshotWPF
         {
             SlingshotLog.WriteLine("SessionWindow_Closed", SlingshotLog.Level.Information);
 
+            DisplayOverlayWindow.Close();
 
 
             SlingshotAppWindow.RemoveFromOpenWindows(this);
@@ -895,7 +896,7 @@ namespace SlingshotWPF
                     for (int i = 0; i < files.Length; i++)
                     {
                         var p = files[i];
-                        if (!string.IsNullOrEmpty(p))
+                        if (!string.IsNullOrEmpty(p) && File.Exists(p))
                         {
 
                             FileInfo file = new FileInfo(p);
@@ -2703,11 +2704,15 @@ namespace SlingshotWPF
                 window.ShowDialog();
 
                 VideoButton.IsChecked = false;
+                IsVideoChatEnabled = false;
                 VideoButtonOff.Visibility = System.Windows.Visibility.Visible;
                 VideoButtonOn.Visibility = System.Windows.Visibility.Hidden;
 
-                LocalUserLobbyCell.User.videoStreamID = -1;
-                LocalUserLobbyCell.UpdateUserSharingStatus();
+                if (LocalUserLobbyCell != null)
+                {
+                    LocalUserLobbyCell.User.videoStreamID = -1;
+                    LocalUserLobbyCell.UpdateUserSharingStatus();
+                }
             }));
         }
 

@@ -82,7 +82,7 @@ namespace SlingshotWPF.Code
                 {
                     if (FileListener != null)
                     {
-                        FileListener.RCSessionFileDidChangeProgress(this, progress);
+                        FileListener.RCSessionFileDidChangeProgress(this, value);
                     }
                 }));
             }
@@ -102,7 +102,7 @@ namespace SlingshotWPF.Code
                 {
                     if (FileListener != null)
                     {
-                        switch (status)
+                        switch (value)
                         {
                             case RCSessionFileStatus.RCSessionFileStatusDownloaded:
                                 {
@@ -178,8 +178,9 @@ namespace SlingshotWPF.Code
                 {
                     File.Delete(dest);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    SlingshotLog.WriteLine("Unable to replace the file at the save location. Exception: " + ex.Message, SlingshotLog.Level.Error);
                     copyFileToDest = false;
                 }
             }

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using SlingshotWPF.Code.Utilities;
 using System;
+using System.Globalization;
 using System.Net;
 using System.Web;
 
@@ -28,7 +29,7 @@ namespace SlingshotWPF.Code
 
             var url = baseUrl + "/scheduleSession";
             url += "?login_token=" + HttpUtility.UrlEncode(CookieHolder.LoginCookie);
-            url += "&scheduled_start=" + StartDateTime.ToString("yyyy-MM-dd HH:mm:ss");
+            url += "&scheduled_start=" + StartDateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             url += "&scheduled_start_timezone=" + HttpUtility.UrlEncode(TimeZoneConversion.WindowsToIana(TimeZoneInfo.Local));
             url += "&scheduled_duration=" + HttpUtility.UrlEncode(DurationInSeconds.ToString());
             if (!string.IsNullOrEmpty(Name))

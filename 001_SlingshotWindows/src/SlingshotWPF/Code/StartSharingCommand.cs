@@ -105,14 +105,16 @@ namespace SlingshotWPF.Code
             if (response == null)
                 return;
 
-            var reader = new StreamReader(response.GetResponseStream());
-
-            var responseString = reader.ReadToEnd();
-            reader.Close();
+            string responseString;
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                responseString = reader.ReadToEnd();
+            }
 
             var json = JObject.Parse(responseString);
 
-            if ("true" == ((string)json["results"]).ToLower())
+            if ("true" == ((string)json["results"])?.ToLower())
             {
                 var dictResult = new Dictionary<string, Dictionary<string, string>>(3);
                 
@@ -149,6 +151,10 @@ namespace SlingshotWPF.Code
                 }
                 dictResult.Add("Original", dictOrignalData);
                 callback.CommandDidFinishSuccessfully(this, dictResult);
+            }
+            else
+            {
+                callback.CommandDidFailWithError(this, null, null, responseString);
             }
         }
 

@@ -44,16 +44,22 @@ namespace SlingshotWPF.Code
             if (response == null)
                 return;
 
-            var reader = new StreamReader(response.GetResponseStream());
-
-            var responseString = reader.ReadToEnd();
-            reader.Close();
+            string responseString;
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                responseString = reader.ReadToEnd();
+            }
 
             var json = JObject.Parse(responseString);
 
-            if ("true" == ((string)json["results"]).ToLower())
+            if ("true" == ((string)json["results"])?.ToLower())
             {
                 callback.CommandDidFinishSuccessfully(this, null);
+            }
+            else
+            {
+                callback.CommandDidFailWithError(this, null, null, responseString);
             }
         }
     }

@@ -582,7 +582,7 @@ namespace SlingshotWPF
                         validFromToItemU.IsEnabled = false; 
                         validFromToItemU.FontSize = 10;
                         validFromToItemU.Height = 17;
-                        topItemU.Margin = new Thickness(0);
+                        validFromToItemU.Margin = new Thickness(0);
                         validFromToItemU.VerticalContentAlignment = VerticalAlignment.Top;
                         combo.Items.Add(validFromToItemU);
 
@@ -643,7 +643,7 @@ namespace SlingshotWPF
                         validFromToItem.IsEnabled = false;
                         validFromToItem.FontSize = 10;
                         validFromToItem.Height = 17;
-                        topItem.Margin = new Thickness(0);
+                        validFromToItem.Margin = new Thickness(0);
                         validFromToItem.VerticalContentAlignment = VerticalAlignment.Top;
                         combo.Items.Add(validFromToItem);
 

@@ -21,6 +21,10 @@ namespace SlingshotWPF.Code.Utilities
         [DllImport("user32.dll", EntryPoint = "GetClassLongPtr")]
         private static extern IntPtr GetClassLongPtr(IntPtr hWnd, int nIndex);
 
+        // 32-bit user32 has no GetClassLongPtr: there it is GetClassLong
+        [DllImport("user32.dll", EntryPoint = "GetClassLong")]
+        private static extern IntPtr GetClassLong32(IntPtr hWnd, int nIndex);
+
         /// <summary>
         /// The icon of a window, from the window itself or else its class; null when it has none.
         /// </summary>
@@ -30,7 +34,7 @@ namespace SlingshotWPF.Code.Utilities
             IntPtr icon = SendMessage(window, WM_GETICON, new IntPtr(ICON_SMALL2), IntPtr.Zero);
             if (icon == IntPtr.Zero)
             {
-                icon = GetClassLongPtr(window, GCLP_HICON);
+                icon = IntPtr.Size == 8 ? GetClassLongPtr(window, GCLP_HICON) : GetClassLong32(window, GCLP_HICON);
             }
             return icon == IntPtr.Zero ? null : Imaging.CreateBitmapSourceFromHIcon(icon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
         }

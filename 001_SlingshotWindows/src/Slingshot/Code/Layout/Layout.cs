@@ -115,7 +115,7 @@ namespace SlingshotWPF.Code.Layout
         public RCRange range;
         public List<RCFormat> Formats;
 
-        private static Regex _regex = new Regex(@"\\[uU](?<Value>[a-zA-Z0-9]{4})", RegexOptions.Compiled);
+        private static Regex _regex = new Regex(@"\\[uU](?<Value>[a-fA-F0-9]{4})", RegexOptions.Compiled);
         public string Decoder(string value)
         {
             string newString = value;
@@ -172,7 +172,7 @@ namespace SlingshotWPF.Code.Layout
 
         public override string ToString()
         {
-            string str = "Change Type: " + this.changeType.ToString() + " Range: " + this.range.ToString() + " Content: " + this.contentChange + " Content Length: " + this.contentChange.Length.ToString();
+            string str = "Change Type: " + this.changeType.ToString() + " Range: " + this.range.ToString() + " Content: " + this.contentChange + " Content Length: " + this.contentChange?.Length.ToString();
             return str;
         }
 

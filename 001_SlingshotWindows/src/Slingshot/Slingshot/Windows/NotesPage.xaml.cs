@@ -360,14 +360,14 @@ namespace SlingshotWPF
 					if (isSpecialNewLine == false)
 					{
 						UInt32 location = (UInt32)change.Offset;
-						location -= 2;
+						location -= Math.Min(location, 2u);
 
 						string preText = new TextRange(range, start).Text;
 						UInt32 countOfAdditions = 0;
 						countOfAdditions += FindCountOfPattern("\n", preText);
 						countOfAdditions += FindCountOfPattern("\r", preText);
 						countOfAdditions += FindCountOfPattern("\t", preText);
-						location -= (countOfAdditions != 0) ? countOfAdditions + 1 : countOfAdditions;
+						location -= Math.Min(location, (countOfAdditions != 0) ? countOfAdditions + 1 : countOfAdditions);
 
 						globalChangesList.Add(new Change(ChangeType.ChangeTypeReplace, location, (uint)(change.RemovedLength != contentChange.Length ? change.RemovedLength : change.AddedLength), contentChange));
 						continue;
@@ -407,14 +407,14 @@ namespace SlingshotWPF
 				{
 					//Remove case
 					UInt32 location = (UInt32)change.Offset;
-					location -= 2;
+					location -= Math.Min(location, 2u);
 
 					string preText = new TextRange(range, start).Text;
 					UInt32 countOfAdditions = 0;
 					countOfAdditions += FindCountOfPattern("\n", preText);
 					countOfAdditions += FindCountOfPattern("\r", preText);
 					countOfAdditions += FindCountOfPattern("\t", preText);
-					location -= (countOfAdditions != 0) ? countOfAdditions + 1 : countOfAdditions;
+					location -= Math.Min(location, (countOfAdditions != 0) ? countOfAdditions + 1 : countOfAdditions);
 
 					globalChangesList.Add(new Change(ChangeType.ChangeTypeRemove, location, (uint)change.RemovedLength, null));
 				}
@@ -424,6 +424,7 @@ namespace SlingshotWPF
 				dispatcherTimer.Stop();
 			}
 			dispatcherTimer.Interval = new TimeSpan(0, 0, 3);
+			dispatcherTimer.Tick -= new EventHandler(DocumentShouldSend);
 			dispatcherTimer.Tick += new EventHandler(DocumentShouldSend);
 			dispatcherTimer.Tag = globalChangesList;
 			dispatcherTimer.Start();

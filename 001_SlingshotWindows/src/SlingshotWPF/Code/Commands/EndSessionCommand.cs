@@ -47,13 +47,16 @@ namespace SlingshotWPF.Code
             }
 
             // Read the response
-            StreamReader readStream = new StreamReader(request.GetResponse().GetResponseStream());
-            string jsonText = readStream.ReadToEnd();
-            readStream.Close();
+            string jsonText;
+            using (response)
+            using (StreamReader readStream = new StreamReader(response.GetResponseStream()))
+            {
+                jsonText = readStream.ReadToEnd();
+            }
             dynamic data = JsonConvert.DeserializeObject<dynamic>(jsonText);
 
             // Check if the request was successful
-            if ("true" == ((string) data["results"]).ToLower())
+            if ("true" == ((string) data["results"])?.ToLower())
             {
                 callback.CommandDidFinishSuccessfully(this, null);
             }

@@ -111,7 +111,7 @@ namespace SlingshotWPF.Code.Controller
 
         public static void PreferencesDidSave(object sender, EventArgs e)
         {
-            if (sessionController == null)
+            if (sessionController == null || sessionController.session == null)
             {
                 return;
             }
@@ -366,7 +366,7 @@ namespace SlingshotWPF.Code.Controller
             ConnectionInfoPrivate connectionInfo = _GetOrCreateConnectionInfo(sessionController.session);
 
             bool bFoundDevice = false;
-            foreach (RCVideoDevice dev in sessionController.VideoDevices)
+            foreach (RCVideoDevice dev in sessionController.VideoDevices ?? new List<RCVideoDevice>())
             {
                 if (String.Equals(dev.DeviceLink, sessionController.videoDevice))
                 {
@@ -897,7 +897,7 @@ namespace SlingshotWPF.Code.Controller
                                 App.Current.Dispatcher.BeginInvoke(new ThreadStart(
                                      delegate
                                      {
-                                         connectionInfo.userListener.DidReceiveAppUserAudioConnect(foundUser);
+                                         connectionInfo.userListener.DidReceiveAppUserAudioConnect(usr);
                                      })
                                  );
                             })
@@ -1440,10 +1440,10 @@ namespace SlingshotWPF.Code.Controller
                     // Failure case has a permission_message that we can show the user.
                     var permissionMessage = (string)originalJSON["permission_message"];
 
+                    sessionController.SharingType = Sharing.kSharingNone;
+                    connectionInfo.deviceListener.DidReceiveFailedPermissionToShareResponse(sessionController.session);
                     if (permissionMessage != null)
                     {
-                        sessionController.SharingType = Sharing.kSharingNone;
-                        connectionInfo.deviceListener.DidReceiveFailedPermissionToShareResponse(sessionController.session);
                         var mw = new MessageWindow(permissionMessage);
                         mw.Owner = App.GetCurrentMainWindow();
                         mw.ShowDialog();
@@ -2104,18 +2104,18 @@ namespace SlingshotWPF.Code.Controller
 
         private void OnPermissionTimeoutEvent(object source, ElapsedEventArgs e)
         {
-            if (this.sharingPermissionMessageWindow != null && this.sharingPermissionMessageWindow.IsVisible)
-            {
-                this.sharingPermissionTimedOut = true;
-
-                App.Current.Dispatcher.BeginInvoke(new ThreadStart(
-                    delegate
+            App.Current.Dispatcher.BeginInvoke(new ThreadStart(
+                delegate
+                {
+                    // the window is read on its own thread
+                    if (this.sharingPermissionMessageWindow != null && this.sharingPermissionMessageWindow.IsVisible)
                     {
+                        this.sharingPermissionTimedOut = true;
                         this.sharingPermissionMessageWindow.DialogResult = false;
                         this.sharingPermissionMessageWindow.Close();
                     }
-                ));
-            }
+                }
+            ));
         }
 
         public void ConnectionDidChangeCameraState(uint connectionCookie, int streamID, int devicePK, string userID, uint enabled)
@@ -2320,13 +2320,15 @@ namespace SlingshotWPF.Code.Controller
                 }
             }
 
-            if (sharingUser == null)
+            // a stop needs only the user who was sharing
+            if (sharingUser == null && (enabled || previousSharingUser == null))
             {
                 return;
             }
 
             sessionController.SharingUser = sharingUser;
 
+            Session session;
             cookieToSessionDictionary.TryGetValue(connectionCookie, out session);
 
             var conn = _GetOrCreateConnectionInfo(session);

@@ -155,7 +155,10 @@ namespace SlingshotWPF.Code.Layout
                 using (MemoryStream ms = new MemoryStream())
                 {
                     XamlWriter.Save(tr, ms);
+                    // only the package is loaded: it replaces the plain XAML and is read from its start
+                    ms.SetLength(0);
                     tr.Save(ms, DataFormats.XamlPackage);
+                    ms.Seek(0, SeekOrigin.Begin);
                     TextRange range = new TextRange(to.ContentEnd, to.ContentEnd);
                     range.Load(ms, DataFormats.XamlPackage);
                 }
@@ -497,6 +500,7 @@ namespace SlingshotWPF.Code.Layout
 
                 if (textRange == null)
                 {
+                    this.EndChange();
                     return;
                 }
 
@@ -536,6 +540,7 @@ namespace SlingshotWPF.Code.Layout
 
                 if (textRange == null)
                 {
+                    this.EndChange();
                     return;
                 }
 
@@ -574,6 +579,7 @@ namespace SlingshotWPF.Code.Layout
 
                 if (textRange == null)
                 {
+                    this.EndChange();
                     return;
                 }
 
@@ -969,10 +975,16 @@ namespace SlingshotWPF.Code.Layout
 
                     if (newTextLength > 0)
                     {
-                        String removedText = cachedStr.Substring(lastSelectionRange.Location - newTextLength, newTextLength);
+                        int removedLocation = lastSelectionRange.Location - newTextLength;
+                        if (removedLocation < 0 || !cachedStr.Remove(removedLocation, newTextLength).Equals(modifiedStr))
+                        {
+                            // forward delete: the text after the caret was removed
+                            removedLocation = lastSelectionRange.Location;
+                        }
+                        String removedText = cachedStr.Substring(removedLocation, newTextLength);
 
                         changeType = RCChangeType.ChangeTypeRemove;
-                        changeRange.Location = (lastSelectionRange.Location - newTextLength);
+                        changeRange.Location = removedLocation;
                         changeRange.Length = removedText.Length;
                         contentChange = "";
                     }

@@ -600,7 +600,7 @@ namespace SlingshotWPF
                         }
                     }
 
-                    if (textBlock.Inlines.Count > 1)
+                    if (textBlock.Inlines.Count > 1 && textBlock.Inlines.LastInline is LineBreak)
                     {
                         textBlock.Inlines.Remove(textBlock.Inlines.ElementAt(textBlock.Inlines.Count - 1));
                     }

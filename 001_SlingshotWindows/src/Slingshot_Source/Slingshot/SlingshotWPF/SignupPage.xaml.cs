@@ -423,6 +423,7 @@ namespace SlingshotWPF
       LastNameTextBox.Text = null;
       EmailTextBox.Text = null;
       CountryTextBox.Text = null;
+      CountryTextBox.Tag = null;
       PasswordBox.Text = null;
       PasswordConfirmBox.Text = null;
     }
@@ -467,7 +468,9 @@ namespace SlingshotWPF
     {
       if (string.IsNullOrEmpty(errorMessage))
         errorMessage = "An error occurred processing your request.  Please try again.";
-      MessageWindow windowError = new MessageWindow("Unable to complete signup: " + errorMessage);
+      // after a sign-up, only the login has failed: the account exists and waits for its activation
+      string failure = command is LoginCommand ? "Your account has been created!  Please activate your account by clicking the link in the email you will receive shortly.  Unable to log in: " : "Unable to complete signup: ";
+      MessageWindow windowError = new MessageWindow(failure + errorMessage);
       windowError.Owner = (MainWindow)this.MainWindow;
       windowError.ShowDialog();
       StopAnimatingAndEnableControls();
