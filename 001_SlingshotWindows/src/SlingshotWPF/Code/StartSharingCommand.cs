@@ -85,7 +85,6 @@ namespace SlingshotWPF.Code
 
         public void process(ICommandCallback callback)
         {
-            HttpWebResponse response;
             var slingshotBaseURLString = CommandUtility.BaseURLString;
             var url = slingshotBaseURLString + "/startSharing";
 
@@ -100,17 +99,11 @@ namespace SlingshotWPF.Code
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";
 
-            ProcessNetworkRequest(request, out response, this, callback, true);
-
-            if (response == null)
-                return;
-
             string responseString;
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                responseString = reader.ReadToEnd();
-            }
+            ProcessNetworkRequest(request, out responseString, this, callback, true);
+
+            if (responseString == null)
+                return;
 
             var json = JObject.Parse(responseString);
 

@@ -38,18 +38,11 @@ namespace SlingshotWPF.Code
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";
 
-            HttpWebResponse response;
-            ProcessNetworkRequest(request, out response, this, callback, true);
-
-            if (response == null)
-                return;
-
             string responseString;
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream()))
-            {
-                responseString = reader.ReadToEnd();
-            }
+            ProcessNetworkRequest(request, out responseString, this, callback, true);
+
+            if (responseString == null)
+                return;
 
             var json = JObject.Parse(responseString);
 

@@ -37,22 +37,16 @@ namespace SlingshotWPF.Code
             // This is a get request
             request.Method = "GET";
 
-            HttpWebResponse response;
-            ProcessNetworkRequest(request, out response, this, callback, true);
+            // Read the response
+            string jsonText;
+            ProcessNetworkRequest(request, out jsonText, this, callback, true);
             
-            if (response == null)
+            if (jsonText == null)
             {
                 // We've already called the necessary callbacks
                 return;
             }
 
-            // Read the response
-            string jsonText;
-            using (response)
-            using (StreamReader readStream = new StreamReader(response.GetResponseStream()))
-            {
-                jsonText = readStream.ReadToEnd();
-            }
             dynamic data = JsonConvert.DeserializeObject<dynamic>(jsonText);
 
             // Check if the request was successful
