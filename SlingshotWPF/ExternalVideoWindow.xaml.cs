@@ -148,9 +148,9 @@ namespace SlingshotWPF
 
             this.LayoutVideoWindow();
 
-            if (vw.StreamId == 255 || vw.StreamId == 0)
+            if (vw.StreamId == (int)StreamID.Preview || vw.StreamId == (int)StreamID.Mirrored)
             {
-                if (vw.StreamId == 255)
+                if (vw.StreamId == (int)StreamID.Preview)
                 {
                     IsVideoPreview = true;
                     SlingshotSettings.IsVideoPreviewExternal = true;

@@ -1083,8 +1083,8 @@ namespace SlingshotWPF
                 }
                 if (LocalUserLobbyCell != null && LocalUserLobbyCell.User != null)
                 {
-                    if (videoStarted) LocalUserLobbyCell.User.videoStreamID = 255;
-                    else LocalUserLobbyCell.User.videoStreamID = -1;
+                    if (videoStarted) LocalUserLobbyCell.User.videoStreamID = (int)StreamID.Preview;
+                    else LocalUserLobbyCell.User.videoStreamID = (int)StreamID.None;
                     LocalUserLobbyCell.UpdateUserSharingStatus();
                 }
 

@@ -35,7 +35,7 @@ namespace SlingshotWPF.Code {
             if (message != null) {
 
                 bool pwRequired = (bool)message["message"]["pw_required"];
-                callback.CommandDidFinishSuccessfully(this, (Object)pwRequired);
+                callback.CommandDidFinishSuccessfully(this, pwRequired);
 
             }
 		}

@@ -100,12 +100,11 @@ namespace SlingshotWPF.Code
 			
 			if (this.DeserializedResponse != null) 
 			{
-				dynamic reportedError = this.DeserializedResponse;
-				var ssp_port = (String)reportedError ["message"] ["ssp_port"];
-				var session_id = (String)reportedError ["message"] ["sessionID"];			
-				var ssp_host = (String)reportedError ["message"] ["ssp_host"];
-				var phone = (String)reportedError ["message"] ["phone"];
-				var session_id_phone = (String)reportedError ["message"] ["session_id_phone"];
+				var ssp_port = (String)DeserializedResponse ["message"] ["ssp_port"];
+				var session_id = (String)DeserializedResponse ["message"] ["sessionID"];			
+				var ssp_host = (String)DeserializedResponse ["message"] ["ssp_host"];
+				var phone = (String)DeserializedResponse ["message"] ["phone"];
+				var session_id_phone = (String)DeserializedResponse ["message"] ["session_id_phone"];
 				if (String.IsNullOrEmpty (ssp_port) || String.IsNullOrEmpty (session_id) || String.IsNullOrEmpty (ssp_host)) {
 					SlingshotLog.WriteLine ("something missing from response", SlingshotLog.Level.Debug);
 					Callback.CommandDidFailWithError (this, "Server error", null, null);

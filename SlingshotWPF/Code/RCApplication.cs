@@ -36,7 +36,7 @@ namespace SlingshotWPF.Code {
 			JArray children = (JArray)dict["Children"];
 			if (children != null && children.Count > 1) {
 				foreach (JToken child in children) {
-					Windows.Add(new RCApplication((Object)child));
+					Windows.Add(new RCApplication(child));
 				}
 			}
 		}
@@ -55,7 +55,7 @@ namespace SlingshotWPF.Code {
 			ProcessName = processName;
 
 			try {
-				Process firstProcess = Process.GetProcessesByName(process.ProcessName.ToString()).FirstOrDefault();
+				Process firstProcess = Process.GetProcessesByName(process.ProcessName).FirstOrDefault();
 				appName = firstProcess.Modules[0].FileVersionInfo.ProductName;
 			} catch (Exception) {
 			}

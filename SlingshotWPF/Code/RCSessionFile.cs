@@ -57,16 +57,15 @@ namespace SlingshotWPF.Code
         }
         public string FileSize ()
         {
-            return FileSize((long)Size);
+            return FileSize(Size);
         }
 
         public string FileSizeWithProgress(int progress)
         {
             string resultSize = FileSize();
-            double inProgessSize = ((double)progress/100.0) * this.Size;
+            double inProgessSize = (progress / 100.0) * this.Size;
             string uploadedSize = FileSize((long)inProgessSize);
-            string prog = uploadedSize + " of " + resultSize;
-            return prog;
+            return uploadedSize + " of " + resultSize;
         }
 
         public int Progress 

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-// for regex
 using System.ComponentModel;
-using System.Globalization;
-// for CultureInfo
+using System.Globalization; // for CultureInfo
 using System.Windows.Markup;
-using Newtonsoft.Json.Linq;
-// for parsing json
-using System.Web;
-// for HttpUtility for decoding session JSON
+using Newtonsoft.Json.Linq; // for parsing json
+using System.Web; // for HttpUtility for decoding session JSON
 using System.Windows;
 
 namespace SlingshotWPF.Code

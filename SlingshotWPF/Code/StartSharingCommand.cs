@@ -137,8 +137,7 @@ namespace SlingshotWPF.Code
                     if (type == Sharing.kSharingApp && HWND != 0)
                     {
                         Dictionary<string, string> hwndDict = new Dictionary<string, string>(1);
-                        string hw = HWND.ToString();
-                        hwndDict.Add("HWND", hw);
+                        hwndDict.Add("HWND", HWND.ToString());
                         dictResult.Add("HWND", hwndDict);
                     }
                 }

@@ -390,14 +390,14 @@ namespace SlingshotWPF.Code.Controller
                 }
             }
 
-            uint jniStatus;
+            uint status;
             int videoState = 0;
             connectionInfo.slingshot.ConnectionVideoIsStarted(connectionInfo.COMConnectionCookie, out videoState);
 
             if (videoState == 1)
             {
-                connectionInfo.slingshot.ConnectionVideoStop(connectionInfo.COMConnectionCookie, out jniStatus);
-                if (jniStatus == 0)
+                connectionInfo.slingshot.ConnectionVideoStop(connectionInfo.COMConnectionCookie, out status);
+                if (status == 0)
                 {
                     errorMessage = "Unable to stop sharing video.  Please try again.";
                     return true;
@@ -406,16 +406,16 @@ namespace SlingshotWPF.Code.Controller
             }
 
             bool success = false;
-            connectionInfo.slingshot.ConnectionSetVideoDevice(connectionInfo.COMConnectionCookie, sessionController.videoDevice, out jniStatus);
-            success = jniStatus != 0;
+            connectionInfo.slingshot.ConnectionSetVideoDevice(connectionInfo.COMConnectionCookie, sessionController.videoDevice, out status);
+            success = status != 0;
             if (!success)
             {
                 errorMessage = "Unable to start sharing video.  Unable to set video device.  Please try again.";
                 return false;
             }
 
-            connectionInfo.slingshot.ConnectionVideoStart(connectionInfo.COMConnectionCookie, out jniStatus);
-            if (jniStatus == 0)
+            connectionInfo.slingshot.ConnectionVideoStart(connectionInfo.COMConnectionCookie, out status);
+            if (status == 0)
             {
                 errorMessage = "Unable to start sharing video.  Unable to start the video stream.  Please try again.";
                 return false;
@@ -629,7 +629,7 @@ namespace SlingshotWPF.Code.Controller
         {
             SlingshotLog.WriteLine("SetAudioInputDevice", SlingshotLog.Level.Debug);
             bool success = false;
-            uint jniStatus = 0;
+            uint status = 0;
 
             if (device.isSelected)
             {
@@ -637,8 +637,8 @@ namespace SlingshotWPF.Code.Controller
             }
 
             ConnectionInfoPrivate connectionInfo = _GetOrCreateConnectionInfo(sessionController.session);
-            connectionInfo.slingshot.ConnectionSetAudioInputDevice(connectionInfo.COMConnectionCookie, device.DeviceID, out jniStatus);
-            success = jniStatus == 1;
+            connectionInfo.slingshot.ConnectionSetAudioInputDevice(connectionInfo.COMConnectionCookie, device.DeviceID, out status);
+            success = status == 1;
             if (success)
             {
                 device.isSelected = true;
@@ -661,7 +661,7 @@ namespace SlingshotWPF.Code.Controller
         {
             SlingshotLog.WriteLine("SetAudioOutputDevice", SlingshotLog.Level.Debug);
             bool success = false;
-            uint jniStatus = 0;
+            uint status = 0;
 
             if (device.isSelected)
             {
@@ -669,8 +669,8 @@ namespace SlingshotWPF.Code.Controller
             }
 
             ConnectionInfoPrivate connectionInfo = _GetOrCreateConnectionInfo(sessionController.session);
-            connectionInfo.slingshot.ConnectionSetAudioOutputDevice(connectionInfo.COMConnectionCookie, device.DeviceID, out jniStatus);
-            success = jniStatus == 1;
+            connectionInfo.slingshot.ConnectionSetAudioOutputDevice(connectionInfo.COMConnectionCookie, device.DeviceID, out status);
+            success = status == 1;
             if (success)
             {
                 device.isSelected = true;
@@ -694,11 +694,11 @@ namespace SlingshotWPF.Code.Controller
         {
             SlingshotLog.WriteLine("SetVideoDevice", SlingshotLog.Level.Debug);
             bool success = false;
-            uint jniStatus = 0;
+            uint status = 0;
 
             ConnectionInfoPrivate connectionInfo = _GetOrCreateConnectionInfo(sessionController.session);
-            connectionInfo.slingshot.ConnectionSetVideoDevice(connectionInfo.COMConnectionCookie, device.DeviceLink, out jniStatus);
-            success = jniStatus != 0;
+            connectionInfo.slingshot.ConnectionSetVideoDevice(connectionInfo.COMConnectionCookie, device.DeviceLink, out status);
+            success = status != 0;
             if (success)
             {
                 sessionController.videoDevice = device.DeviceLink;
@@ -1948,7 +1948,7 @@ namespace SlingshotWPF.Code.Controller
                 return;
             }
 
-            if (errorType == 1)
+            if ((RCServerErrorType)errorType == RCServerErrorType.ExceedMaxVideoStreams)
             {
                 if (sessionController.videoDevice != null)
                 {
@@ -1956,8 +1956,8 @@ namespace SlingshotWPF.Code.Controller
                     connectionInfo.slingshot.ConnectionVideoIsStarted(connectionInfo.COMConnectionCookie, out videoState);
                     if (videoState == 1)
                     {
-                        uint jniStatus;
-                        connectionInfo.slingshot.ConnectionVideoStop(connectionInfo.COMConnectionCookie, out jniStatus);
+                        uint status;
+                        connectionInfo.slingshot.ConnectionVideoStop(connectionInfo.COMConnectionCookie, out status);
                     }
                 }
 
@@ -2020,7 +2020,7 @@ namespace SlingshotWPF.Code.Controller
                 })
              );
 
-            if (streamID == 255)
+            if (streamID == (int)StreamID.Preview)
             {
                 App.Current.Dispatcher.BeginInvoke(new ThreadStart(
                     delegate
@@ -2125,7 +2125,7 @@ namespace SlingshotWPF.Code.Controller
 
             SlingshotLog.WriteLine("connection did change camera state!", SlingshotLog.Level.Debug);
             string pkstring = devicePK.ToString();
-            int videoStreamID = (enabled == 1) ? streamID : -1;
+            int videoStreamID = (enabled == 1) ? streamID : (int)StreamID.None;
             RCUser targetUser = null;
 
             if (this.sessionUsers != null)

@@ -57,7 +57,7 @@ namespace SlingshotWPF.Code.Layout
 
     public class RCRange
     {
-        public const int kCFNotFound = 2147483647;
+        public const int kCFNotFound = int.MaxValue;
         public int Location { get; set; }
         public int Length { get; set; }
         public RCRange(int location, int length)
@@ -172,8 +172,7 @@ namespace SlingshotWPF.Code.Layout
 
         public override string ToString()
         {
-            string str = "Change Type: " + this.changeType.ToString() + " Range: " + this.range.ToString() + " Content: " + this.contentChange + " Content Length: " + this.contentChange?.Length.ToString();
-            return str;
+            return "Change Type: " + this.changeType.ToString() + " Range: " + this.range.ToString() + " Content: " + this.contentChange + " Content Length: " + this.contentChange?.Length.ToString();
         }
 
     }
