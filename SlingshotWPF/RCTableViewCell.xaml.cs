@@ -162,7 +162,7 @@ namespace SlingshotWPF
             List<string> status = new List<string>();
             if (user.isHost) status.Add("Host");
             if (user.isHeld) status.Add("On Hold");
-            if (user.videoStreamID != -1) status.Add("Video");
+            if (user.videoStreamID != (int)StreamID.None) status.Add("Video");
             if (user.isVideoSharing) status.Add(("Sharing " + user.sharingDeviceName).Trim());
             DetailText.Text = String.Join(" \u00B7 ", status);
         }

@@ -2710,7 +2710,7 @@ namespace SlingshotWPF
 
                 if (LocalUserLobbyCell != null)
                 {
-                    LocalUserLobbyCell.User.videoStreamID = -1;
+                    LocalUserLobbyCell.User.videoStreamID = (int)StreamID.None;
                     LocalUserLobbyCell.UpdateUserSharingStatus();
                 }
             }));

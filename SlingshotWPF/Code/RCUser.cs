@@ -146,7 +146,7 @@ namespace SlingshotWPF.Code
                         {
                             if (this.UserListener != null)
                             {
-                                this.UserListener.RCUserDidConnectCamera(this, _videoStreamID != -1 ? true : false);
+                                this.UserListener.RCUserDidConnectCamera(this, _videoStreamID != (int)StreamID.None);
                             }
                         }
                     ));
@@ -250,8 +250,8 @@ namespace SlingshotWPF.Code
 
         public RCUser()
         {
-            audioStreamID = -1;
-            videoStreamID = -1;
+            audioStreamID = (int)StreamID.None;
+            videoStreamID = (int)StreamID.None;
             UserType = RCUserType.RCUserTypeDefault;
         }
 

@@ -118,11 +118,11 @@ namespace SlingshotWPF.Code.Controller
             ConnectionInfoPrivate connectionInfo = _GetOrCreateConnectionInfo(sessionController.session);
 
             int showMouse = SlingshotPreferences.GeneralShowMouseWhileMirroring ? 0 : 1;
-            int showSomething = SlingshotPreferences.GeneralShowSlingshotWhileMirroring ? 0 : 1;
+            int showSlingshot = SlingshotPreferences.GeneralShowSlingshotWhileMirroring ? 0 : 1;
             int disconnectMirroring = SlingshotPreferences.SessionDisconnectAppMirroring ? 1 : 0;
 
             connectionInfo.slingshot.ConnectionSetHidesMouseCursorWhileMirroring(connectionInfo.COMConnectionCookie, (uint)showMouse);
-            connectionInfo.slingshot.ConnectionSetHidesSlingshotWhileMirroring(connectionInfo.COMConnectionCookie, (uint)showSomething);
+            connectionInfo.slingshot.ConnectionSetHidesSlingshotWhileMirroring(connectionInfo.COMConnectionCookie, (uint)showSlingshot);
             connectionInfo.slingshot.ConnectionSetDisconnectMirroringWhenApplicationBecomesUnavailable(connectionInfo.COMConnectionCookie, (uint)disconnectMirroring);
 
             ApplyDisabledFlags(connectionInfo);
@@ -136,12 +136,12 @@ namespace SlingshotWPF.Code.Controller
 
         private static void ApplyDisabledFlags(ConnectionInfoPrivate connectionInfo)
         {
-            int isMe = sessionController.User.isMuted ? 1 : 0;
+            int muteSelf = sessionController.User.isMuted ? 1 : 0;
             int disableAll = SessionController.DisableAllAudio ? 1 : 0;
             int hideWebcam = SlingshotPreferences.SessionHideSharedWebcams ? 1 : 0;
             int hideScreens = SlingshotPreferences.SessionHideSharedScreens ? 1 : 0;
 
-            connectionInfo.slingshot.ConnectionSetStreamDisabled(connectionInfo.COMConnectionCookie, (uint)isMe, (uint)disableAll, (uint)hideWebcam, (uint)hideScreens);
+            connectionInfo.slingshot.ConnectionSetStreamDisabled(connectionInfo.COMConnectionCookie, (uint)muteSelf, (uint)disableAll, (uint)hideWebcam, (uint)hideScreens);
         }
 
         public static List<RCUser> GetUserList()
@@ -929,15 +929,15 @@ namespace SlingshotWPF.Code.Controller
                             {
                                 ConnectionInfoPrivate connectionInfo = _GetOrCreateConnectionInfo(this.session);
                                 connectionInfo.userListener.DidReceiveUserDisconnect(usr);
-                                if (usr.videoStreamID != -1)
+                                if (usr.videoStreamID != (int)StreamID.None)
                                 {
                                     connectionInfo.videoListener.DidCloseVideoWindow(this.session, usr.videoStreamID);
-                                    usr.videoStreamID = -1;
+                                    usr.videoStreamID = (int)StreamID.None;
                                 }
 
                                 if (usr.isVideoSharing)
                                 {
-                                    connectionInfo.videoListener.DidCloseVideoWindow(this.session, 0);
+                                    connectionInfo.videoListener.DidCloseVideoWindow(this.session, (int)StreamID.Mirrored);
                                     usr.isVideoSharing = false;
                                     usr.isAudioConnected = false;
                                 }
@@ -1027,8 +1027,8 @@ namespace SlingshotWPF.Code.Controller
             string deviceId;
             string userId;
             string token;
-            GetUserIDDeviceIDAndLoginCookie(out deviceId, out userId, out token);
-            StartSharingCommand command = new StartSharingCommand(deviceId, userId, token, sessionController.session.sessionID,
+            GetUserIDDeviceIDAndLoginCookie(out userId, out deviceId, out token);
+            StartSharingCommand command = new StartSharingCommand(userId, deviceId, token, sessionController.session.sessionID,
                 Sharing.kSharingDesktop, desktopIndex);
             CommandQueueController.get().AddCommandToQueueWithCallback(command, sessionController);
         }
@@ -1454,15 +1454,15 @@ namespace SlingshotWPF.Code.Controller
 
                 connectionInfo.deviceListener.DidReceiveSharingPassword(sessionController.session, password);
 
-                if (((StartSharingCommand)command).type == Sharing.kSharingiOS)
+                if (startCommand.type == Sharing.kSharingiOS)
                 {
                     ShareDeviceStart(sessionController.session, originalJSONResultString);
                 }
-                else if (((StartSharingCommand)command).type == Sharing.kSharingDesktop)
+                else if (startCommand.type == Sharing.kSharingDesktop)
                 {
                     ShareDesktopStart(sessionController.session, (uint)startCommand.GetHWND(), host, port, password);
                 }
-                else if (((StartSharingCommand)command).type == Sharing.kSharingApp)
+                else if (startCommand.type == Sharing.kSharingApp)
                 {
                     ShareAppStart(sessionController.session, host, port, password, startCommand.GetHWND());
                 }
@@ -1512,9 +1512,9 @@ namespace SlingshotWPF.Code.Controller
             sessionController.DocumentFormatSetFormat(connectionInfo, isBold, isItalic, isUnderline);
         }
 
-        void ISlingshotNotificationCLI.ConnectionDidReceiveTimeDiff(uint a, int b, int c, double d)
+        void ISlingshotNotificationCLI.ConnectionDidReceiveTimeDiff(uint connectionCookie, int preciseSeconds, int preciseMicroSeconds, double impreciseSeconds)
         {
-            this.ConnectionDidReceiveTimeDiff(a, b, c, d);
+            this.ConnectionDidReceiveTimeDiff(connectionCookie, preciseSeconds, preciseMicroSeconds, impreciseSeconds);
         }
 
         private void ConnectToSSProtocol(Session session, ConnectionInfoPrivate connectionInfo, string devicename, string deviceID, string devicePK, string sessionPassword)
@@ -1534,17 +1534,17 @@ namespace SlingshotWPF.Code.Controller
                 return;
             }
             ushort sspPort = Convert.ToUInt16(session.ssp_port);
-            string outDevID;
+            string outUserID;
             string outLoginCookie;
 
             if (!CookieHolder.IsLoggedIn())
             {
-                outDevID = CookieHolder.GuestCookie;
+                outUserID = CookieHolder.GuestCookie;
                 outLoginCookie = CookieHolder.GuestCookie;
             }
             else
             {
-                outDevID = CookieHolder.UserId;
+                outUserID = CookieHolder.UserId;
                 outLoginCookie = CookieHolder.LoginCookie;
             }
 
@@ -1557,7 +1557,7 @@ namespace SlingshotWPF.Code.Controller
             this.session = session;
             uint connectionCookie;
 
-            slingshot.ConnectionCreate(out connectionCookie, session.ssp_host, sspPort, session.sessionID.ToUpper(), outDevID, outLoginCookie, sessionController.User.DisplayName, devicename, deviceID, devicePK, sessionPassword);
+            slingshot.ConnectionCreate(out connectionCookie, session.ssp_host, sspPort, session.sessionID.ToUpper(), outUserID, outLoginCookie, sessionController.User.DisplayName, devicename, deviceID, devicePK, sessionPassword);
 
             Assembly appVersion = Assembly.GetExecutingAssembly();
             FileVersionInfo appFileVersion = FileVersionInfo.GetVersionInfo(appVersion.Location);
@@ -1572,19 +1572,19 @@ namespace SlingshotWPF.Code.Controller
             DisableAllAudio = SlingshotPreferences.SessionAutomaticallyDisableAllAudio;
 
             int showMouse = SlingshotPreferences.GeneralShowMouseWhileMirroring ? 0 : 1;
-            int showSomething = SlingshotPreferences.GeneralShowSlingshotWhileMirroring ? 0 : 1;
+            int showSlingshot = SlingshotPreferences.GeneralShowSlingshotWhileMirroring ? 0 : 1;
             int disconnectMirroring = SlingshotPreferences.SessionDisconnectAppMirroring ? 1 : 0;
-            int isMe = SlingshotPreferences.SessionAutomaticallyMuteMyself ? 1 : 0;
+            int muteSelf = SlingshotPreferences.SessionAutomaticallyMuteMyself ? 1 : 0;
             int disableAll = SessionController.DisableAllAudio ? 1 : 0;
             int hideWebcam = SlingshotPreferences.SessionHideSharedWebcams ? 1 : 0;
             int hideScreens = SlingshotPreferences.SessionHideSharedScreens ? 1 : 0;
 
 
             connectionInfo.slingshot.ConnectionSetHidesMouseCursorWhileMirroring(connectionInfo.COMConnectionCookie, (uint)showMouse);
-            connectionInfo.slingshot.ConnectionSetHidesSlingshotWhileMirroring(connectionInfo.COMConnectionCookie, (uint)showSomething);
+            connectionInfo.slingshot.ConnectionSetHidesSlingshotWhileMirroring(connectionInfo.COMConnectionCookie, (uint)showSlingshot);
             connectionInfo.slingshot.ConnectionSetDisconnectMirroringWhenApplicationBecomesUnavailable(connectionInfo.COMConnectionCookie, (uint)disconnectMirroring);
 
-            connectionInfo.slingshot.ConnectionSetStreamDisabled(connectionInfo.COMConnectionCookie, (uint)isMe, (uint)disableAll, (uint)hideWebcam, (uint)hideScreens);
+            connectionInfo.slingshot.ConnectionSetStreamDisabled(connectionInfo.COMConnectionCookie, (uint)muteSelf, (uint)disableAll, (uint)hideWebcam, (uint)hideScreens);
 
             if (SlingshotPreferences.SessionAutomaticallyMuteMyself)
             {
@@ -1755,8 +1755,7 @@ namespace SlingshotWPF.Code.Controller
 
         public void ConnectionDidConnect(uint connectionCookie)
         {
-            Session import = this.pendingSession;
-            ConnectionInfoPrivate connectionInfo = _GetOrCreateConnectionInfo(import);
+            ConnectionInfoPrivate connectionInfo = _GetOrCreateConnectionInfo(this.pendingSession);
             connectionInfo.slingshot.ConnectionStart(connectionCookie);
         }
 
@@ -2120,7 +2119,7 @@ namespace SlingshotWPF.Code.Controller
 
         public void ConnectionDidChangeCameraState(uint connectionCookie, int streamID, int devicePK, string userID, uint enabled)
         {
-            if (streamID == 0)
+            if (streamID == (int)StreamID.Mirrored)
                 return;
 
             SlingshotLog.WriteLine("connection did change camera state!", SlingshotLog.Level.Debug);
