@@ -402,8 +402,7 @@ namespace SlingshotWPF
                     dttmpkStart.SelectedDateTime = dt;
                     if (dttmpkStart.SelectedDateTime != null)
                     {
-                        DateTime dt2 = dttmpkStart.SelectedDateTime.Value.AddHours(1);
-                        dttmpkStop.SelectedDateTime = dt2;
+                        dttmpkStop.SelectedDateTime = dttmpkStart.SelectedDateTime.Value.AddHours(1);
                     }
 
                     PopulateStopDropdown(dttmpkStart.SelectedDateTime);

@@ -129,7 +129,7 @@ namespace SlingshotWPF
         #endregion Video State Constants
 
         #region Private Constants
-        private CellData noCellCell = new CellData(null, "No Files", 0, new OpenCommand(), false, null, new DeleteCommand(), false);
+        private CellData noFilesCell = new CellData(null, "No Files", 0, new OpenCommand(), false, null, new DeleteCommand(), false);
         #endregion Private Constants
 
 

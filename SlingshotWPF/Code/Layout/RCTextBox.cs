@@ -652,9 +652,9 @@ namespace SlingshotWPF.Code.Layout
                             SlingshotLog.WriteLine("Failed to Apply Change! Appending to end", SlingshotLog.Level.Debug);
 
                             // Just append the text.
-                            TextRange rangeOfText2 = new TextRange(Document.ContentStart, Document.ContentEnd);
+                            TextRange documentRange = new TextRange(Document.ContentStart, Document.ContentEnd);
 
-                            rangeOfText2.Text = rangeOfText2.Text + change.contentChange;
+                            documentRange.Text = documentRange.Text + change.contentChange;
 
                         }
                     }
@@ -787,20 +787,20 @@ namespace SlingshotWPF.Code.Layout
             }
 
 
-            TextRange rangeOfText3 = new TextRange(Document.ContentStart, Document.ContentEnd);
-            TextRange rangeOfText4 = new TextRange(fd.ContentStart, fd.ContentEnd);
+            TextRange originalRange = new TextRange(Document.ContentStart, Document.ContentEnd);
+            TextRange modifiedRange = new TextRange(fd.ContentStart, fd.ContentEnd);
 
-            string original = rangeOfText3.Text;
+            string original = originalRange.Text;
             original = original.Replace("\r", "");
 
-            string modified = rangeOfText4.Text;
+            string modified = modifiedRange.Text;
             modified = modified.Replace("\r", "");
             SlingshotLog.WriteLine("Org Length: " + original.Length + " Modified Length: " + modified.Length, SlingshotLog.Level.Debug);
 
 
             if (original.Equals(modified) == true)
             {
-                SlingshotLog.WriteLine("Text Matches with Length: " + rangeOfText3.Text.Length, SlingshotLog.Level.Debug);
+                SlingshotLog.WriteLine("Text Matches with Length: " + originalRange.Text.Length, SlingshotLog.Level.Debug);
             }
             else
             {
@@ -901,11 +901,11 @@ namespace SlingshotWPF.Code.Layout
 
 
 
-            TextRange range4 = new TextRange(cachedDocument.ContentStart, cachedDocument.ContentEnd);
-            TextRange range3 = new TextRange(Document.ContentStart, Document.ContentEnd);
+            TextRange cachedRange = new TextRange(cachedDocument.ContentStart, cachedDocument.ContentEnd);
+            TextRange modifiedRange = new TextRange(Document.ContentStart, Document.ContentEnd);
 
-            string modifiedStr = range3.Text;
-            string cachedStr = range4.Text;
+            string modifiedStr = modifiedRange.Text;
+            string cachedStr = cachedRange.Text;
 
 
             if (modifiedStr.Length == 2 && cachedStr.Length == 0)
