@@ -83,121 +83,121 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionCreate(out uint connectionCookie, string host, ushort port, string sessionID, string userID, string loginCookie, string displayName, string deviceName, string deviceID, string devicePK, string password)
         {
-            IntPtr pJ = IntPtr.Zero;
-            char* _J_synthesized_trans_addr_var_3;
+            IntPtr passwordBstr = IntPtr.Zero;
+            char* nativePassword;
             if (password == null)
             {
-                _J_synthesized_trans_addr_var_3 = null;
+                nativePassword = null;
             }
             else
             {
-                pJ = Marshal.StringToBSTR(password);
-                _J_synthesized_trans_addr_var_3 = (char*)pJ.ToPointer();
+                passwordBstr = Marshal.StringToBSTR(password);
+                nativePassword = (char*)passwordBstr.ToPointer();
             }
-            IntPtr pI = IntPtr.Zero;
-            char* _I_synthesized_trans_addr_var_3;
+            IntPtr devicePKBstr = IntPtr.Zero;
+            char* nativeDevicePK;
             if (devicePK == null)
             {
-                _I_synthesized_trans_addr_var_3 = null;
+                nativeDevicePK = null;
             }
             else
             {
-                pI = Marshal.StringToBSTR(devicePK);
-                _I_synthesized_trans_addr_var_3 = (char*)pI.ToPointer();
+                devicePKBstr = Marshal.StringToBSTR(devicePK);
+                nativeDevicePK = (char*)devicePKBstr.ToPointer();
             }
-            IntPtr pH = IntPtr.Zero;
-            char* _H_synthesized_trans_addr_var_3;
+            IntPtr deviceIDBstr = IntPtr.Zero;
+            char* nativeDeviceID;
             if (deviceID == null)
             {
-                _H_synthesized_trans_addr_var_3 = null;
+                nativeDeviceID = null;
             }
             else
             {
-                pH = Marshal.StringToBSTR(deviceID);
-                _H_synthesized_trans_addr_var_3 = (char*)pH.ToPointer();
+                deviceIDBstr = Marshal.StringToBSTR(deviceID);
+                nativeDeviceID = (char*)deviceIDBstr.ToPointer();
             }
-            IntPtr pG = IntPtr.Zero;
-            char* _G_synthesized_trans_addr_var_3;
+            IntPtr deviceNameBstr = IntPtr.Zero;
+            char* nativeDeviceName;
             if (deviceName == null)
             {
-                _G_synthesized_trans_addr_var_3 = null;
+                nativeDeviceName = null;
             }
             else
             {
-                pG = Marshal.StringToBSTR(deviceName);
-                _G_synthesized_trans_addr_var_3 = (char*)pG.ToPointer();
+                deviceNameBstr = Marshal.StringToBSTR(deviceName);
+                nativeDeviceName = (char*)deviceNameBstr.ToPointer();
             }
-            IntPtr pF = IntPtr.Zero;
-            char* _F_synthesized_trans_addr_var_3;
+            IntPtr displayNameBstr = IntPtr.Zero;
+            char* nativeDisplayName;
             if (displayName == null)
             {
-                _F_synthesized_trans_addr_var_3 = null;
+                nativeDisplayName = null;
             }
             else
             {
-                pF = Marshal.StringToBSTR(displayName);
-                _F_synthesized_trans_addr_var_3 = (char*)pF.ToPointer();
+                displayNameBstr = Marshal.StringToBSTR(displayName);
+                nativeDisplayName = (char*)displayNameBstr.ToPointer();
             }
-            IntPtr pE = IntPtr.Zero;
-            char* _E_synthesized_trans_addr_var_3;
+            IntPtr loginCookieBstr = IntPtr.Zero;
+            char* nativeLoginCookie;
             if (loginCookie == null)
             {
-                _E_synthesized_trans_addr_var_3 = null;
+                nativeLoginCookie = null;
             }
             else
             {
-                pE = Marshal.StringToBSTR(loginCookie);
-                _E_synthesized_trans_addr_var_3 = (char*)pE.ToPointer();
+                loginCookieBstr = Marshal.StringToBSTR(loginCookie);
+                nativeLoginCookie = (char*)loginCookieBstr.ToPointer();
             }
-            IntPtr pD = IntPtr.Zero;
-            char* _D_synthesized_trans_addr_var_3;
+            IntPtr userIDBstr = IntPtr.Zero;
+            char* nativeUserID;
             if (userID == null)
             {
-                _D_synthesized_trans_addr_var_3 = null;
+                nativeUserID = null;
             }
             else
             {
-                pD = Marshal.StringToBSTR(userID);
-                _D_synthesized_trans_addr_var_3 = (char*)pD.ToPointer();
+                userIDBstr = Marshal.StringToBSTR(userID);
+                nativeUserID = (char*)userIDBstr.ToPointer();
             }
-            IntPtr pC = IntPtr.Zero;
-            char* _C_synthesized_trans_addr_var_3;
+            IntPtr sessionIDBstr = IntPtr.Zero;
+            char* nativeSessionID;
             if (sessionID == null)
             {
-                _C_synthesized_trans_addr_var_3 = null;
+                nativeSessionID = null;
             }
             else
             {
-                pC = Marshal.StringToBSTR(sessionID);
-                _C_synthesized_trans_addr_var_3 = (char*)pC.ToPointer();
+                sessionIDBstr = Marshal.StringToBSTR(sessionID);
+                nativeSessionID = (char*)sessionIDBstr.ToPointer();
             }
-            IntPtr pA = IntPtr.Zero;
-            char* _A_synthesized_trans_addr_var_3;
+            IntPtr hostBstr = IntPtr.Zero;
+            char* nativeHost;
             if (host == null)
             {
-                _A_synthesized_trans_addr_var_3 = null;
+                nativeHost = null;
             }
             else
             {
-                pA = Marshal.StringToBSTR(host);
-                _A_synthesized_trans_addr_var_3 = (char*)pA.ToPointer();
+                hostBstr = Marshal.StringToBSTR(host);
+                nativeHost = (char*)hostBstr.ToPointer();
             }
 
             try
             {
-                return NativeMethods.ConnectionCreate(nativeSlingshotConnection, out connectionCookie, _A_synthesized_trans_addr_var_3, port, _C_synthesized_trans_addr_var_3, _D_synthesized_trans_addr_var_3, _E_synthesized_trans_addr_var_3, _F_synthesized_trans_addr_var_3, _G_synthesized_trans_addr_var_3, _H_synthesized_trans_addr_var_3, _I_synthesized_trans_addr_var_3, _J_synthesized_trans_addr_var_3);
+                return NativeMethods.ConnectionCreate(nativeSlingshotConnection, out connectionCookie, nativeHost, port, nativeSessionID, nativeUserID, nativeLoginCookie, nativeDisplayName, nativeDeviceName, nativeDeviceID, nativeDevicePK, nativePassword);
             }
             finally
             {
-                Marshal.FreeBSTR(pJ);
-                Marshal.FreeBSTR(pI);
-                Marshal.FreeBSTR(pH);
-                Marshal.FreeBSTR(pG);
-                Marshal.FreeBSTR(pF);
-                Marshal.FreeBSTR(pE);
-                Marshal.FreeBSTR(pD);
-                Marshal.FreeBSTR(pC);
-                Marshal.FreeBSTR(pA);
+                Marshal.FreeBSTR(passwordBstr);
+                Marshal.FreeBSTR(devicePKBstr);
+                Marshal.FreeBSTR(deviceIDBstr);
+                Marshal.FreeBSTR(deviceNameBstr);
+                Marshal.FreeBSTR(displayNameBstr);
+                Marshal.FreeBSTR(loginCookieBstr);
+                Marshal.FreeBSTR(userIDBstr);
+                Marshal.FreeBSTR(sessionIDBstr);
+                Marshal.FreeBSTR(hostBstr);
             }
         }
 
@@ -218,61 +218,53 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionSetClientInfo(uint connectionCookie, string clientBuild, string clientVersion, string operatingSystem, string hardware)
         {
-            IntPtr p4 = IntPtr.Zero;
-            char* _N_synthesized_trans_addr_var_3;
+            IntPtr hardwareBstr = IntPtr.Zero;
+            char* nativeHardware;
             if (hardware == null)
             {
-                //N is NULL
-                _N_synthesized_trans_addr_var_3 = null;
+                nativeHardware = null;
             }
             else
             {
-                //N is not NULL
-                p4 =  Marshal.StringToBSTR(hardware)  ;
-                _N_synthesized_trans_addr_var_3 = (char*)p4.ToPointer();
+                hardwareBstr = Marshal.StringToBSTR(hardware);
+                nativeHardware = (char*)hardwareBstr.ToPointer();
             }
 
 
-            IntPtr p3 = IntPtr.Zero;
-            char* _M_synthesized_trans_addr_var_3;
+            IntPtr operatingSystemBstr = IntPtr.Zero;
+            char* nativeOperatingSystem;
             if (operatingSystem == null)
             {
-                //M is NULL
-                _M_synthesized_trans_addr_var_3 = null;
+                nativeOperatingSystem = null;
             }
             else
             {
-                //M is not NULL
-                p3 = Marshal.StringToBSTR(operatingSystem);
-                _M_synthesized_trans_addr_var_3 = (char*)p3.ToPointer();
+                operatingSystemBstr = Marshal.StringToBSTR(operatingSystem);
+                nativeOperatingSystem = (char*)operatingSystemBstr.ToPointer();
             }
 
-            IntPtr p2 = IntPtr.Zero;
-            char* _L_synthesized_trans_addr_var_3;
+            IntPtr clientVersionBstr = IntPtr.Zero;
+            char* nativeClientVersion;
             if (clientVersion == null)
             {
-                //L is NULL
-                _L_synthesized_trans_addr_var_3 = null;
+                nativeClientVersion = null;
             }
             else
             {
-                //L is not NULL
-                p2 = Marshal.StringToBSTR(clientVersion);
-                _L_synthesized_trans_addr_var_3 = (char*)p2.ToPointer();
+                clientVersionBstr = Marshal.StringToBSTR(clientVersion);
+                nativeClientVersion = (char*)clientVersionBstr.ToPointer();
             }
 
-            IntPtr p1 = IntPtr.Zero;
-            char* _K_synthesized_trans_addr_var_3;
+            IntPtr clientBuildBstr = IntPtr.Zero;
+            char* nativeClientBuild;
             if (clientBuild == null)
             {
-                //K is NULL
-                _K_synthesized_trans_addr_var_3 = null;
+                nativeClientBuild = null;
             }
             else
             {
-                //K is not NULL
-                p1 = (Marshal.StringToBSTR(clientBuild));
-                _K_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                clientBuildBstr = Marshal.StringToBSTR(clientBuild);
+                nativeClientBuild = (char*)clientBuildBstr.ToPointer();
             }
 
 
@@ -281,14 +273,14 @@ namespace SlingshotCLI
 
             try
             {
-                return NativeMethods.ConnectionSetClientInfo(this.nativeSlingshotConnection, connectionCookie,  _K_synthesized_trans_addr_var_3,  _L_synthesized_trans_addr_var_3,   _M_synthesized_trans_addr_var_3 ,   _N_synthesized_trans_addr_var_3   );
+                return NativeMethods.ConnectionSetClientInfo(this.nativeSlingshotConnection, connectionCookie, nativeClientBuild, nativeClientVersion, nativeOperatingSystem, nativeHardware);
             }
             finally
             {
-                Marshal.FreeBSTR(p4);
-                Marshal.FreeBSTR(p3);
-                Marshal.FreeBSTR(p2);
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(hardwareBstr);
+                Marshal.FreeBSTR(operatingSystemBstr);
+                Marshal.FreeBSTR(clientVersionBstr);
+                Marshal.FreeBSTR(clientBuildBstr);
             }
         }
 
@@ -297,28 +289,26 @@ namespace SlingshotCLI
         {
 
 
-            IntPtr p1 = IntPtr.Zero;
-            char* _A_synthesized_trans_addr_var_3;
+            IntPtr messageBstr = IntPtr.Zero;
+            char* nativeMessage;
             if (message == null)
             {
-                //A is NULL
-                _A_synthesized_trans_addr_var_3 = null;
+                nativeMessage = null;
             }
             else
             {
-                //A is not NULL
-                p1 = Marshal.StringToBSTR(message);
-                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                messageBstr = Marshal.StringToBSTR(message);
+                nativeMessage = (char*)messageBstr.ToPointer();
             }
 
 
             try
             {
-                return NativeMethods.ConnectionSendChatMessage(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+                return NativeMethods.ConnectionSendChatMessage(nativeSlingshotConnection, connectionCookie, nativeMessage);
             }
             finally
             {
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(messageBstr);
             }
 
         }
@@ -332,26 +322,24 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionLocallyMuteUser(uint connectionCookie, string devicePK, uint mute)
         {
-            IntPtr p1 = IntPtr.Zero;
-            char* _A_synthesized_trans_addr_var_3;
+            IntPtr devicePKBstr = IntPtr.Zero;
+            char* nativeDevicePK;
             if (devicePK == null)
             {
-                //A is NULL
-                _A_synthesized_trans_addr_var_3 = null;
+                nativeDevicePK = null;
             }
             else
             {
-                //A is not NULL
-                p1 = Marshal.StringToBSTR(devicePK);
-                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                devicePKBstr = Marshal.StringToBSTR(devicePK);
+                nativeDevicePK = (char*)devicePKBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionLocallyMuteUser(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, mute);
+                return NativeMethods.ConnectionLocallyMuteUser(nativeSlingshotConnection, connectionCookie, nativeDevicePK, mute);
             }
             finally
             {
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(devicePKBstr);
             }
         }
 
@@ -400,26 +388,24 @@ namespace SlingshotCLI
         {
 
 
-            IntPtr p1 = IntPtr.Zero;
-            char* _A_synthesized_trans_addr_var_3;
+            IntPtr devicePKBstr = IntPtr.Zero;
+            char* nativeDevicePK;
             if (devicePK == null)
             {
-                //A is NULL
-                _A_synthesized_trans_addr_var_3 = null;
+                nativeDevicePK = null;
             }
             else
             {
-                //A is not NULL
-                p1 = Marshal.StringToBSTR(devicePK);
-                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                devicePKBstr = Marshal.StringToBSTR(devicePK);
+                nativeDevicePK = (char*)devicePKBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionRespondToPermissionToShare(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, allowed);
+                return NativeMethods.ConnectionRespondToPermissionToShare(nativeSlingshotConnection, connectionCookie, nativeDevicePK, allowed);
             }
             finally
             {
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(devicePKBstr);
             }
         }
 
@@ -430,50 +416,48 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionSetShareDeviceName(uint connectionCookie, string deviceName)
         {
-            IntPtr p1 = IntPtr.Zero;
-            char* _A_synthesized_trans_addr_var_3;
+            IntPtr deviceNameBstr = IntPtr.Zero;
+            char* nativeDeviceName;
             if (deviceName == null)
             {
-                _A_synthesized_trans_addr_var_3 = null;
+                nativeDeviceName = null;
             }
             else
             {
-                p1 = Marshal.StringToBSTR(deviceName);
-                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                deviceNameBstr = Marshal.StringToBSTR(deviceName);
+                nativeDeviceName = (char*)deviceNameBstr.ToPointer();
             }
 
             try
             {
-                return NativeMethods.ConnectionSetShareDeviceName(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+                return NativeMethods.ConnectionSetShareDeviceName(nativeSlingshotConnection, connectionCookie, nativeDeviceName);
             }
             finally
             {
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(deviceNameBstr);
             }
         }
 
         public unsafe int ConnectionShareDeviceStart(uint connectionCookie, string mdnsRecords)
         {
-            IntPtr p1 = IntPtr.Zero;
-            char* _A_synthesized_trans_addr_var_3;
+            IntPtr mdnsRecordsBstr = IntPtr.Zero;
+            char* nativeMdnsRecords;
             if (mdnsRecords == null)
             {
-                //A is NULL
-                _A_synthesized_trans_addr_var_3 = null;
+                nativeMdnsRecords = null;
             }
             else
             {
-                //A is not NULL
-                p1 = Marshal.StringToBSTR(mdnsRecords);
-                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                mdnsRecordsBstr = Marshal.StringToBSTR(mdnsRecords);
+                nativeMdnsRecords = (char*)mdnsRecordsBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionShareDeviceStart(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+                return NativeMethods.ConnectionShareDeviceStart(nativeSlingshotConnection, connectionCookie, nativeMdnsRecords);
             }
             finally
             {
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(mdnsRecordsBstr);
             }
         }
 
@@ -486,38 +470,38 @@ namespace SlingshotCLI
         public unsafe int ConnectionShareDesktopStart(uint connectionCookie, uint desktopIndex, string host, ushort port, string password)
         {
 
-            IntPtr p2 = IntPtr.Zero;
-            char* _G_synthesized_trans_addr_var_3;
+            IntPtr passwordBstr = IntPtr.Zero;
+            char* nativePassword;
             if (password == null)
             {
-                _G_synthesized_trans_addr_var_3 = null;
+                nativePassword = null;
             }
             else
             {
-                p2 = Marshal.StringToBSTR(password);
-                _G_synthesized_trans_addr_var_3 = (char*)p2.ToPointer();
+                passwordBstr = Marshal.StringToBSTR(password);
+                nativePassword = (char*)passwordBstr.ToPointer();
             }
 
 
-            IntPtr p1 = IntPtr.Zero;
-            char* _F_synthesized_trans_addr_var_3;
+            IntPtr hostBstr = IntPtr.Zero;
+            char* nativeHost;
             if (host == null)
             {
-                _F_synthesized_trans_addr_var_3 = null;
+                nativeHost = null;
             }
             else
             {
-                p1 = Marshal.StringToBSTR(host);
-                _F_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                hostBstr = Marshal.StringToBSTR(host);
+                nativeHost = (char*)hostBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionShareDesktopStart(nativeSlingshotConnection, connectionCookie, desktopIndex, _F_synthesized_trans_addr_var_3, port, _G_synthesized_trans_addr_var_3);
+                return NativeMethods.ConnectionShareDesktopStart(nativeSlingshotConnection, connectionCookie, desktopIndex, nativeHost, port, nativePassword);
             }
             finally
             {
-                Marshal.FreeBSTR(p2);
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(passwordBstr);
+                Marshal.FreeBSTR(hostBstr);
             }
         }
 
@@ -528,38 +512,38 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionShareAppStart(uint connectionCookie, string host, ushort port, string password, Int64 appHWND)
         {
-            IntPtr p2 = IntPtr.Zero;
-            char* _H_synthesized_trans_addr_var_3;
+            IntPtr passwordBstr = IntPtr.Zero;
+            char* nativePassword;
             if (password == null)
             {
-                _H_synthesized_trans_addr_var_3 = null;
+                nativePassword = null;
             }
             else
             {
-                p2 = Marshal.StringToBSTR(password);
-                _H_synthesized_trans_addr_var_3 = (char*)p2.ToPointer();
+                passwordBstr = Marshal.StringToBSTR(password);
+                nativePassword = (char*)passwordBstr.ToPointer();
             }
 
 
-            IntPtr p1 = IntPtr.Zero;
-            char* _G_synthesized_trans_addr_var_3;
+            IntPtr hostBstr = IntPtr.Zero;
+            char* nativeHost;
             if (host == null)
             {
-                _G_synthesized_trans_addr_var_3 = null;
+                nativeHost = null;
             }
             else
             {
-                p1 = Marshal.StringToBSTR(host);
-                _G_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                hostBstr = Marshal.StringToBSTR(host);
+                nativeHost = (char*)hostBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionShareAppStart(nativeSlingshotConnection, connectionCookie, _G_synthesized_trans_addr_var_3, port, _H_synthesized_trans_addr_var_3, appHWND);
+                return NativeMethods.ConnectionShareAppStart(nativeSlingshotConnection, connectionCookie, nativeHost, port, nativePassword, appHWND);
             }
             finally
             {
-                Marshal.FreeBSTR(p2);
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(passwordBstr);
+                Marshal.FreeBSTR(hostBstr);
             }
         }
 
@@ -574,38 +558,38 @@ namespace SlingshotCLI
         public unsafe int ConnectionAudioSendStart(uint connectionCookie, string host, ushort port, string password)
         {
 
-            IntPtr p2 = IntPtr.Zero;
-            char* _E_synthesized_trans_addr_var_3;
+            IntPtr passwordBstr = IntPtr.Zero;
+            char* nativePassword;
             if (password == null)
             {
-                _E_synthesized_trans_addr_var_3 = null;
+                nativePassword = null;
             }
             else
             {
-                p2 = Marshal.StringToBSTR(password);
-                _E_synthesized_trans_addr_var_3 = (char*)p2.ToPointer();
+                passwordBstr = Marshal.StringToBSTR(password);
+                nativePassword = (char*)passwordBstr.ToPointer();
             }
 
 
-            IntPtr p1 = IntPtr.Zero;
-            char* _D_synthesized_trans_addr_var_3;
+            IntPtr hostBstr = IntPtr.Zero;
+            char* nativeHost;
             if (host == null)
             {
-                _D_synthesized_trans_addr_var_3 = null;
+                nativeHost = null;
             }
             else
             {
-                p1 = Marshal.StringToBSTR(host);
-                _D_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                hostBstr = Marshal.StringToBSTR(host);
+                nativeHost = (char*)hostBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionAudioSendStart(nativeSlingshotConnection, connectionCookie, _D_synthesized_trans_addr_var_3, port, _E_synthesized_trans_addr_var_3);
+                return NativeMethods.ConnectionAudioSendStart(nativeSlingshotConnection, connectionCookie, nativeHost, port, nativePassword);
             }
             finally
             {
-                Marshal.FreeBSTR(p2);
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(passwordBstr);
+                Marshal.FreeBSTR(hostBstr);
             }
         }
 
@@ -632,24 +616,24 @@ namespace SlingshotCLI
         public unsafe int ConnectionSetDefaultDownloadsPath(uint connectionCookie, string path)
         {
 
-            IntPtr p1 = IntPtr.Zero;
-            char* _A_synthesized_trans_addr_var_3;
+            IntPtr pathBstr = IntPtr.Zero;
+            char* nativePath;
             if (path == null)
             {
-                _A_synthesized_trans_addr_var_3 = null;
+                nativePath = null;
             }
             else
             {
-                p1 = Marshal.StringToBSTR(path);
-                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                pathBstr = Marshal.StringToBSTR(path);
+                nativePath = (char*)pathBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionSetDefaultDownloadsPath(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3);
+                return NativeMethods.ConnectionSetDefaultDownloadsPath(nativeSlingshotConnection, connectionCookie, nativePath);
             }
             finally
             {
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(pathBstr);
             }
         }
 
@@ -668,63 +652,61 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionDownloadFile(uint connectionCookie, uint fileID, string downloadPath)
         {
-            IntPtr p1 = IntPtr.Zero;
-            char* _B_synthesized_trans_addr_var_3;
+            IntPtr downloadPathBstr = IntPtr.Zero;
+            char* nativeDownloadPath;
             if (downloadPath == null)
             {
-                //B is NULL
-                _B_synthesized_trans_addr_var_3 = null;
+                nativeDownloadPath = null;
 
             }
             else
             {
-                //B is not NULL
-                p1 = Marshal.StringToBSTR(downloadPath);
-                _B_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                downloadPathBstr = Marshal.StringToBSTR(downloadPath);
+                nativeDownloadPath = (char*)downloadPathBstr.ToPointer();
             }
 
             try
             {
-                return NativeMethods.ConnectionDownloadFile(nativeSlingshotConnection, connectionCookie, fileID, _B_synthesized_trans_addr_var_3 );
+                return NativeMethods.ConnectionDownloadFile(nativeSlingshotConnection, connectionCookie, fileID, nativeDownloadPath );
             }
             finally
             {
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(downloadPathBstr);
             }
         }
 
         public unsafe int ConnectionUploadFile(uint connectionCookie, string fileName, string filePath)
         {
-            IntPtr p2 = IntPtr.Zero;
-            char* _G_synthesized_trans_addr_var_3;
+            IntPtr filePathBstr = IntPtr.Zero;
+            char* nativeFilePath;
             if (filePath == null)
             {
-                _G_synthesized_trans_addr_var_3 = null;
+                nativeFilePath = null;
             }
             else
             {
-                p2 = Marshal.StringToBSTR(filePath);
-                _G_synthesized_trans_addr_var_3 = (char*)p2.ToPointer();
+                filePathBstr = Marshal.StringToBSTR(filePath);
+                nativeFilePath = (char*)filePathBstr.ToPointer();
             }
-            IntPtr p1 = IntPtr.Zero;
-            char* _F_synthesized_trans_addr_var_3;
+            IntPtr fileNameBstr = IntPtr.Zero;
+            char* nativeFileName;
             if (fileName == null)
             {
-                _F_synthesized_trans_addr_var_3 = null;
+                nativeFileName = null;
             }
             else
             {
-                p1 = Marshal.StringToBSTR(fileName);
-                _F_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                fileNameBstr = Marshal.StringToBSTR(fileName);
+                nativeFileName = (char*)fileNameBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionUploadFile(nativeSlingshotConnection, connectionCookie, _F_synthesized_trans_addr_var_3, _G_synthesized_trans_addr_var_3);
+                return NativeMethods.ConnectionUploadFile(nativeSlingshotConnection, connectionCookie, nativeFileName, nativeFilePath);
             }
             finally
             {
-                Marshal.FreeBSTR(p2);
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(filePathBstr);
+                Marshal.FreeBSTR(fileNameBstr);
             }
         }
         
@@ -736,52 +718,48 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionDocumentContentChangeAppend(uint connectionCookie, string contentChange, uint atLocation, uint withLength)
         {
-            IntPtr p1 = IntPtr.Zero;
-            char* _A_synthesized_trans_addr_var_3;
+            IntPtr contentChangeBstr = IntPtr.Zero;
+            char* nativeContentChange;
             if (contentChange == null)
             {
-                //A is NULL
-                _A_synthesized_trans_addr_var_3 = null;
+                nativeContentChange = null;
             }
             else
             {
-                //A is not NULL
-                p1 = Marshal.StringToBSTR(contentChange);
-                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                contentChangeBstr = Marshal.StringToBSTR(contentChange);
+                nativeContentChange = (char*)contentChangeBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionDocumentContentChangeAppend(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, atLocation, withLength);
+                return NativeMethods.ConnectionDocumentContentChangeAppend(nativeSlingshotConnection, connectionCookie, nativeContentChange, atLocation, withLength);
             }
             finally
             {
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(contentChangeBstr);
             }
         }
 
         public unsafe int ConnectionDocumentContentChangeReplace(uint connectionCookie, string contentChange, uint atLocation, uint withLength)
         {
 
-            IntPtr p1 = IntPtr.Zero;
-            char* _A_synthesized_trans_addr_var_3;
+            IntPtr contentChangeBstr = IntPtr.Zero;
+            char* nativeContentChange;
             if (contentChange == null)
             {
-                //A is NULL
-                _A_synthesized_trans_addr_var_3 = null;
+                nativeContentChange = null;
             }
             else
             {
-                //A is not NULL
-                p1 = Marshal.StringToBSTR(contentChange);
-                _A_synthesized_trans_addr_var_3 = (char*)p1.ToPointer();
+                contentChangeBstr = Marshal.StringToBSTR(contentChange);
+                nativeContentChange = (char*)contentChangeBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionDocumentContentChangeReplace(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, atLocation, withLength);
+                return NativeMethods.ConnectionDocumentContentChangeReplace(nativeSlingshotConnection, connectionCookie, nativeContentChange, atLocation, withLength);
             }
             finally
             {
-                Marshal.FreeBSTR(p1);
+                Marshal.FreeBSTR(contentChangeBstr);
             }
         }
 
@@ -830,8 +808,7 @@ namespace SlingshotCLI
 
         public unsafe IntPtr GetBackBuffer(uint streamID)
         {
-            IntPtr nativeptr = new IntPtr(NativeMethods.GetBackBuffer(this.nativeSlingshotConnection, streamID));
-            return nativeptr;
+            return new IntPtr(NativeMethods.GetBackBuffer(this.nativeSlingshotConnection, streamID));
         }
 
         public unsafe int GetBackBufferDirty(uint streamID)
@@ -846,70 +823,70 @@ namespace SlingshotCLI
 
         public unsafe int ConnectionSetAudioInputDevice(uint connectionCookie, string deviceID, out uint status)
         {
-            IntPtr pA = IntPtr.Zero;
-            char* _A_synthesized_trans_addr_var_3;
+            IntPtr deviceIDBstr = IntPtr.Zero;
+            char* nativeDeviceID;
             if (deviceID == null)
             {
-                _A_synthesized_trans_addr_var_3 = null;
+                nativeDeviceID = null;
             }
             else
             {
-                pA = Marshal.StringToBSTR(deviceID);
-                _A_synthesized_trans_addr_var_3 = (char*)pA.ToPointer();
+                deviceIDBstr = Marshal.StringToBSTR(deviceID);
+                nativeDeviceID = (char*)deviceIDBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionSetAudioInputDevice(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, out status);
+                return NativeMethods.ConnectionSetAudioInputDevice(nativeSlingshotConnection, connectionCookie, nativeDeviceID, out status);
             }
             finally
             {
-                Marshal.FreeBSTR(pA);
+                Marshal.FreeBSTR(deviceIDBstr);
             }
         }
 
         public unsafe int ConnectionSetAudioOutputDevice(uint connectionCookie, string deviceID, out uint status)
         {
-            IntPtr pA = IntPtr.Zero;
-            char* _A_synthesized_trans_addr_var_3;
+            IntPtr deviceIDBstr = IntPtr.Zero;
+            char* nativeDeviceID;
             if (deviceID == null)
             {
-                _A_synthesized_trans_addr_var_3 = null;
+                nativeDeviceID = null;
             }
             else
             {
-                pA = Marshal.StringToBSTR(deviceID);
-                _A_synthesized_trans_addr_var_3 = (char*)pA.ToPointer();
+                deviceIDBstr = Marshal.StringToBSTR(deviceID);
+                nativeDeviceID = (char*)deviceIDBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionSetAudioOutputDevice(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, out status);
+                return NativeMethods.ConnectionSetAudioOutputDevice(nativeSlingshotConnection, connectionCookie, nativeDeviceID, out status);
             }
             finally
             {
-                Marshal.FreeBSTR(pA);
+                Marshal.FreeBSTR(deviceIDBstr);
             }
         }
 
         public unsafe int ConnectionSetVideoDevice(uint connectionCookie, string deviceLink, out uint status)
         {
-            IntPtr pA = IntPtr.Zero;
-            char* _A_synthesized_trans_addr_var_3;
+            IntPtr deviceLinkBstr = IntPtr.Zero;
+            char* nativeDeviceLink;
             if (deviceLink == null)
             {
-                _A_synthesized_trans_addr_var_3 = null;
+                nativeDeviceLink = null;
             }
             else
             {
-                pA = Marshal.StringToBSTR(deviceLink);
-                _A_synthesized_trans_addr_var_3 = (char*)pA.ToPointer();
+                deviceLinkBstr = Marshal.StringToBSTR(deviceLink);
+                nativeDeviceLink = (char*)deviceLinkBstr.ToPointer();
             }
             try
             {
-                return NativeMethods.ConnectionSetVideoDevice(nativeSlingshotConnection, connectionCookie, _A_synthesized_trans_addr_var_3, out status);
+                return NativeMethods.ConnectionSetVideoDevice(nativeSlingshotConnection, connectionCookie, nativeDeviceLink, out status);
             }
             finally
             {
-                Marshal.FreeBSTR(pA);
+                Marshal.FreeBSTR(deviceLinkBstr);
             }
         }
 
