@@ -216,7 +216,7 @@ static ustring ClientList(SlingshotConnection* c)
 {
     bool guest = c->identity["userID"] == c->identity["loginCookie"];
     return u"[{\"uid\":" + JsonString(c->identity["userID"]) + u",\"un\":" + JsonString(c->identity["displayName"]) +
-           u",\"dpk\":" + JsonString(c->identity["devicePK"]) + u",\"aid\":-1,\"vid\":" + (c->videoOn ? u"255" : u"-1") +
+           u",\"dpk\":" + JsonString(c->identity["devicePK"]) + u",\"aid\":-1,\"vid\":" + (c->videoOn ? Widen(std::to_string(kPreviewStream)) : u"-1") +
            u",\"h\":" + Flag(c->held) + u",\"m\":" + Flag(c->muted) + u",\"vc\":" + Flag(c->videoOn) +
            u",\"ac\":0,\"vs\":" + Flag(c->sharing) + u",\"isGuest\":" + Flag(guest) + u",\"isHost\":" + Flag(!guest) +
            u",\"location\":\"\",\"avatar\":null,\"dn\":" + JsonString(c->sharing ? c->shareDeviceName : ustring()) +
